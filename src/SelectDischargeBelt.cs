@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using Rhino;
+using Rhino.Commands;
+using Rhino.DocObjects;
+using Rhino.Geometry;
+using Rhino.Input;
+using Rhino.Input.Custom;
+using System.Linq;
+using Rhino.Geometry.Intersect;
+
+namespace IxtaRo
+{
+    public class SelectDischargeBelt : Command
+    {
+        static SelectDischargeBelt _instance;
+        public SelectDischargeBelt()
+        {
+            _instance = this;
+        }
+
+        ///<summary>The only instance of the SelectDischargeBelt command.</summary>
+        public static SelectDischargeBelt Instance
+        {
+            get { return _instance; }
+        }
+
+        public override string EnglishName
+        {
+            get { return "SelectDischargeBelt"; }
+        }
+
+        /// <summary>
+        /// Lets the user pick one surface or polysurface as the discharge belt and resets the
+        /// geometry entries whose parent is that object.
+        /// </summary>
+        protected override Result RunCommand(RhinoDoc doc, RunMode mode)
+        {
+            var plugin = IxtaRoPlugIn.Instance;
+
+            if (plugin.pluginLease.CloudZooLeaseIsValid == false) { return Result.Failure; }
+            int meshIndex;
+            meshIndex = 0;
+            var sd = plugin.SimulationData;
+            var geomsDefault = sd.getGeom;
+            var transform = sd.GetTransGeom;
+            var originalRigids = sd.GetOrigRigids;
+            transform.Clear();
+            // The list has just been cleared, so this loop does not touch any element.
+            transform.ForEach(delegate (Geoms geom) {geom.m_trans_bool = false; });
+            
+            GetObject go = new GetObject();
+            go.SetCommandPrompt("Select a surface or polysurface as the discharge belt");
+            go.GeometryFilter = ObjectType.Surface | ObjectType.PolysrfFilter;
+            go.GroupSelect = false;
+            go.SubObjectSelect = false;
+            go.EnableClearObjectsOnEntry(false);
+            go.EnableUnselectObjectsOnExit(false);
+            go.DeselectAllBeforePostSelect = false;
+            go.GetMultiple(1, 1);
+            if (go.CommandResult() != Result.Success)
+                return go.CommandResult();
+            var objRef = go.Object(0).Object();
+
+            if (null != objRef)
+                objRef.Select(false);
+
+            var rhObj = objRef as RhinoObject;
+            var obj = doc.Objects.FindId(rhObj.Id);
+
+            // Matches geometry whose parent list contains the picked object's id. A body can have
+            // several such entries.
+            List<Geoms> finalGeom = (from Geoms g in geomsDefault
+                                     where g.m_parent.Select(x => x.m_guid).Contains((obj.Id))
+                                     select g).ToList();
+            foreach (Geoms forms in geomsDefault)
+            {
+                var meshTemp = forms.GetMeshes;
+                foreach (Mesh m in meshTemp)
+                {
+                    // Finds the next free mesh index, one past the highest "meshIndex" user
+                    // string. A missing string converts to 0.
+                    int padIn = Convert.ToInt32(m.GetUserString("meshIndex"));
+                    if (padIn >= meshIndex)
+                    {
+                        meshIndex = padIn + 1;
+                    }
+                }
+            }
+            var guid = obj.Id;
+            List<Geoms> sameGeom = (from Geoms g in transform
+                                    where g.m_guid == guid
+                                    select g).ToList();
+
+            if (sameGeom.Count>0)
+            {
+                var localIn = sameGeom.FirstOrDefault().m_rowIndex;
+                var selD = geomsDefault.Where(s => s.m_rowIndex == localIn);
+                if (selD != null)
+                {
+                    var geomIndex = geomsDefault.IndexOf(selD.FirstOrDefault());
+                    var originIndex = originalRigids.Where(s => s.m_guid == guid).Select(x => x.m_originalRigidColour);
+                    if (originIndex.Count()>0)
+                    {
+                        // geomIndex comes from geomsDefault, but the same index is used to read
+                        // originalRigids.
+                        geomsDefault[geomIndex].m_originalRigidColour = originalRigids[geomIndex].m_originalRigidColour;
+
+                    }
+
+                }
+            }
+            var transformIndex = 0;
+            
+            foreach (Geoms geoms in finalGeom)
+            {
+                // IndexOf returns -1 when the entry is not in transform.
+                transformIndex = transform.IndexOf(geoms);
+                geoms.ClearAll();
+                transform[transformIndex] = geoms;
+            }
+
+            return Result.Success;
+        }
+    }
+}
