@@ -4,7 +4,6 @@ using Rhino;
 using Rhino.Commands;
 using Rhino.Input;
 using Rhino.Input.Custom;
-using static IxtaRo.Blockings;
 using static IxtaRo.IxtaRoPlugIn;
 using ProtoBuf;
 
@@ -13,7 +12,6 @@ using Rhino.Geometry;
 using Rhino.DocObjects;
 using Rhino.UI;
 using System.Windows.Forms;
-using static IxtaRo.VeloxsimIOProfiler;
 using static System.Net.Mime.MediaTypeNames;
 
 

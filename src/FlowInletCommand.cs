@@ -10,9 +10,7 @@ using Rhino.UI;
 using System.Collections.Generic;
 using System.Linq;
 
-using Rhino.Geometry.Intersect;
 using static IxtaRo.SimData;
-using Rhino.Render;
 using System.Drawing;
 
 

@@ -8,7 +8,7 @@ using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.UI;
-using FlexClass;
+using static IxtaRo.FlexClass;
 
 namespace IxtaRo
 {
@@ -102,9 +102,9 @@ namespace IxtaRo
 
             solidType = getinletOption.Number();
 
-            // Only values above 1 are rejected here; a negative option matches neither shape
-            // branch below.
-            if (solidType > 1)
+            // Only 0 (parabolic) and 1 (rectangular) are valid; any other option would match
+            // neither shape branch below.
+            if (solidType > 1 || solidType < 0)
             {
                 Rhino.UI.Dialogs.ShowMessage("Invalid options, please try again.", "Options error");
                 return Result.Cancel;

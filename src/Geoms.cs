@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using Rhino.Geometry;
 
@@ -61,6 +62,12 @@ namespace IxtaRo
 
         public BoundingBox m_localBox { get; set; }
 
+        /// <summary>
+        /// For an entry made from one mesh: the entries of the Rhino object that it was made from.
+        /// </summary>
+        public List<Geoms> m_parent { get; set; }
+        public Color m_originalRigidColour { get; set; }
+
 
         /// <summary>
         /// A value of -1 means no id has been assigned yet.
@@ -104,6 +111,25 @@ namespace IxtaRo
             m_vibRowIndex = -1;
 
             geomId = -1;
+            m_parent = new List<Geoms>();
+        }
+
+        /// <summary>
+        /// Sets the entry back to no motion: no belt, rotation or vibration, and no motion rows.
+        /// </summary>
+        public void ClearAll()
+        {
+            m_speed = 0;
+            m_disBeltVector = new Vector3d();
+            m_beltArrowLine = new Line();
+            m_trans_bool = false;
+            m_rotationalSpeed = 0;
+            m_rotationAxis = new Vector3d();
+            m_rot_bool = false;
+            m_vib_bool = false;
+            m_rowIndex = -1;
+            m_rotRowIndex = -1;
+            m_vibRowIndex = -1;
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using System.Linq;
-using Rhino.Geometry.Intersect;
 
 namespace IxtaRo
 {
@@ -102,9 +101,8 @@ namespace IxtaRo
                     var originIndex = originalRigids.Where(s => s.m_guid == guid).Select(x => x.m_originalRigidColour);
                     if (originIndex.Count()>0)
                     {
-                        // geomIndex comes from geomsDefault, but the same index is used to read
-                        // originalRigids.
-                        geomsDefault[geomIndex].m_originalRigidColour = originalRigids[geomIndex].m_originalRigidColour;
+                        // The colour is the one of the rigid whose id matches the picked object.
+                        geomsDefault[geomIndex].m_originalRigidColour = originIndex.First();
 
                     }
 
@@ -114,10 +112,13 @@ namespace IxtaRo
             
             foreach (Geoms geoms in finalGeom)
             {
-                // IndexOf returns -1 when the entry is not in transform.
+                // IndexOf returns -1 when the entry is not in transform yet; it is then added.
                 transformIndex = transform.IndexOf(geoms);
                 geoms.ClearAll();
-                transform[transformIndex] = geoms;
+                if (transformIndex < 0)
+                    transform.Add(geoms);
+                else
+                    transform[transformIndex] = geoms;
             }
 
             return Result.Success;

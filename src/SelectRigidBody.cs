@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Numerics;
 
+using Rhino;
 using Rhino.Commands;
+using Rhino.DocObjects;
 using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
@@ -25,6 +27,40 @@ namespace IxtaRo
 		public override string EnglishName
 		{
 			get { return "SelectRigidBody"; }
+		}
+
+		/// <summary>
+		/// Meshes each picked object into one rigid body, kept in the solver's rigid buffer, with
+		/// an untouched copy kept as its original.
+		/// </summary>
+		protected override Result RunCommand(RhinoDoc doc, RunMode mode)
+		{
+			RhinoApp.WriteLine("Select the rigid bodies", EnglishName);
+			var sd = IxtaRoPlugIn.Instance.SimulationData;
+
+			GetObject go = new GetObject();
+			go.SetCommandPrompt("Select surfaces or polysurfaces as rigid bodies");
+			go.GeometryFilter = ObjectType.Brep | ObjectType.Extrusion | ObjectType.Surface | ObjectType.PolysrfFilter;
+			go.GroupSelect = true;
+			go.SubObjectSelect = false;
+			if (go.GetMultiple(1, 0) != GetResult.Object)
+				return Result.Cancel;
+
+			for (int i = 0; i < go.ObjectCount; i++)
+			{
+				RhinoObject rObj = go.Object(i).Object();
+				rObj.Select(false);
+				Brep brep = rObj.Geometry as Brep ?? Brep.CreateFromSurface((Surface)rObj.Geometry);
+				Mesh mesh = new Mesh();
+				foreach (Mesh face in Mesh.CreateFromBrep(brep, MeshingParameters.Default))
+					mesh.Append(face);
+
+				var colour = rObj.Attributes.ObjectColor;
+				FlexClass.FlexBuffers.rigids.Add(new RigidBody(rObj.Id, colour, mesh, mesh.DuplicateMesh()));
+				sd.GetOrigRigids.Add(new RigidBody(rObj.Id, colour, mesh.DuplicateMesh(), mesh.DuplicateMesh()));
+			}
+
+			return Result.Success;
 		}
 
 		/// <summary>

@@ -1,4 +1,4 @@
-using FlexClass;
+using static IxtaRo.FlexClass;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Geometry;

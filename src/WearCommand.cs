@@ -9,7 +9,6 @@ using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.UI;
-using Rhino.Render;
 
 namespace IxtaRo
 {
