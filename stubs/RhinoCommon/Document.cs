@@ -90,7 +90,6 @@ namespace Rhino
         readonly List<RhinoObject> list = new List<RhinoObject>();
         internal ObjectTable(RhinoDoc doc) { this.doc = doc; }
 
-        public int Count => list.Count;
         // The document keeps its own copy of the geometry.
         public Guid Add(GeometryBase geometry) => geometry == null ? Guid.Empty : Insert(Guid.NewGuid(), geometry.Duplicate(), new ObjectAttributes());
         internal Guid Insert(Guid id, GeometryBase geometry, ObjectAttributes attributes)
@@ -112,11 +111,9 @@ namespace Rhino
     }
 
     // A new document has the one layer "Default" at index 0.
-    public class LayerTable : IEnumerable<Layer>
+    public class LayerTable
     {
         internal readonly List<Layer> list = new List<Layer> { new Layer { Name = "Default", Index = 0, Color = Color.Black } };
-        public int Count => list.Count;
-        public Layer this[int index] => list[index];
         public Layer FindName(string layerName) => list.Find(l => string.Equals(l.Name, layerName, StringComparison.OrdinalIgnoreCase));
         // The new layer's index, or -1 when the name is empty or taken.
         public int Add(string layerName, Color layerColor)
@@ -125,8 +122,6 @@ namespace Rhino
             list.Add(new Layer { Name = layerName, Color = layerColor, Index = list.Count });
             return list.Count - 1;
         }
-        public IEnumerator<Layer> GetEnumerator() => list.GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class ViewTable

@@ -104,10 +104,7 @@ namespace Rhino.Collections
     public class ArchivableDictionary
     {
         readonly Dictionary<string, object> items = new Dictionary<string, object>();
-        public ArchivableDictionary(int version, string name) { Version = version; Name = name; }
-        public int Version { get; }
-        public string Name { get; }
-        public int Count => items.Count;
+        public ArchivableDictionary(int version, string name) { }
         public bool Set(string key, object value) { items[key] = value; return true; }
         public bool ContainsKey(string key) => items.ContainsKey(key);
         public object this[string key] => items[key];

@@ -215,7 +215,6 @@ namespace Rhino.Geometry
         public Plane Plane { get; }
         public double Radius { get; }
         public double Angle { get; }
-        public Point3d Center => Plane.Origin;
         public bool IsValid => Plane.IsValid && Radius > 0 && !double.IsInfinity(Radius) && Angle > 0;
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
     }
