@@ -45,8 +45,6 @@ namespace IxtaRo.Forms
             numDischargeSpeed.Value = (decimal)data.m_dischargeBeltSpeed;
             for (int i = 0; i < data.GetFlowInlets.Count; i++)
                 comboInlet.Items.Add("Inlet " + (i + 1));
-            if (data.m_localInletIndex > -1)
-                comboInlet.SelectedIndex = data.m_localInletIndex;
 
             AddRow(table, "Bulk density (kg/m³)", numBulkDensity);
             AddRow(table, "Particle size (mm)", numParticleSize);
@@ -93,6 +91,8 @@ namespace IxtaRo.Forms
                 numTonnage.Value = (decimal)ChosenInlet.m_tonnage;
                 numInletSpeed.Value = (decimal)ChosenInlet.m_inletBeltSpeed;
             };
+            if (data.m_localInletIndex > -1)
+                comboInlet.SelectedIndex = data.m_localInletIndex;
             buttonAddInlet.Click += (s, e) =>
             {
                 var inlet = new FlowInlet();

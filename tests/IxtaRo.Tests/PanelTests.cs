@@ -78,6 +78,9 @@ namespace IxtaRo.Tests
             Assert.Equal(0, OpenPanels);
             Assert.Equal(Result.Success, s.Run("NorleTroPanel"));
             Assert.NotSame(panel, s.Panel);
+            Assert.Equal(0, s.Panel.comboInlet.SelectedIndex);
+            Assert.Equal(1200, s.Panel.numTonnage.Value);
+            Assert.Equal(3, s.Panel.numInletSpeed.Value);
         }
 
         [Fact]
