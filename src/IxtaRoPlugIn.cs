@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -441,6 +442,18 @@ namespace IxtaRo
                 SimulationData.m_wearTrackBool = wearTrack;
             }
 
+            if (dictionary.ContainsKey("Tonnage"))
+                SimulationData.m_tonnage = dictionary.GetDouble("Tonnage");
+            if (dictionary.ContainsKey("InletSpeed"))
+                SimulationData.m_inletBeltSpeed = dictionary.GetDouble("InletSpeed");
+            if (dictionary.ContainsKey("BeltSpeed"))
+                SimulationData.m_dischargeBeltSpeed = dictionary.GetDouble("BeltSpeed");
+            // The belt line and direction are read from the belt entries.
+            if (dictionary.ContainsKey("DisBelts"))
+            {
+                SimulationData.GetDishBelts.Clear();
+                SimulationData.GetDishBelts.AddRange((List<Geoms>)ByteArrayToObjectRev2(dictionary.GetBytes("DisBelts")));
+            }
             if (dictionary.ContainsKey("BulkDensity"))
                 SimulationData.m_bulkDensity = dictionary.GetDouble("BulkDensity");
             if (dictionary.ContainsKey("MaterialType"))
@@ -499,7 +512,7 @@ namespace IxtaRo
         {
             using (var memStream = new MemoryStream())
             {
-                var binForm = new BinaryFormatter();
+                var binForm = new BinaryFormatter { Binder = new DocumentTypesBinder() };
                 memStream.Write(arrBytes, 0, arrBytes.Length);
                 memStream.Seek(0, SeekOrigin.Begin);
                 var obj = binForm.Deserialize(memStream);
@@ -509,11 +522,38 @@ namespace IxtaRo
 
         public static object ByteArrayToObjectRev2(byte[] arrBytes)
         {
-            BinaryFormatter binForm = new BinaryFormatter();
+            BinaryFormatter binForm = new BinaryFormatter { Binder = new DocumentTypesBinder() };
             using (var memStream = new MemoryStream(arrBytes))
             {
                 var obj = binForm.Deserialize(memStream);
                 return obj;
+            }
+        }
+
+        /// <summary>
+        /// Lets the document data create only the types that it holds: the plug-in's and Rhino's
+        /// own, numbers, text, ids, colours and lists of them. Any other type in a file is refused.
+        /// </summary>
+        private sealed class DocumentTypesBinder : SerializationBinder
+        {
+            private static readonly Type[] s_lists = { typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>), EqualityComparer<string>.Default.GetType().GetGenericTypeDefinition() };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (!Allowed(type))
+                    throw new SerializationException("The document holds data of an unknown type: " + typeName);
+                return type;
+            }
+
+            private static bool Allowed(Type type)
+            {
+                if (type.IsArray)
+                    return Allowed(type.GetElementType());
+                if (type.IsGenericType)
+                    return s_lists.Contains(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(Allowed);
+                return type.Assembly == typeof(IxtaRoPlugIn).Assembly || type.Assembly == typeof(GeometryBase).Assembly
+                    || type.IsPrimitive || type == typeof(string) || type == typeof(Guid) || type == typeof(Color);
             }
         }
 

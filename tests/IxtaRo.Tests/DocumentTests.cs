@@ -54,6 +54,11 @@ namespace IxtaRo.Tests
             s.Data.m_materialType = 4;
             s.Data.m_frictionType = 2;
             s.Data.m_timeStepSelect = 1;
+            s.Data.m_tonnage = 1200;
+            s.Data.m_inletBeltSpeed = 3;
+            s.Data.m_dischargeBeltSpeed = 2.5;
+            s.Run("SelectDischargeBelt", m_box.ToString());
+            s.Data.GetTransGeom[0].SetArrow(new Line(new Point3d(0, 0, 0), new Point3d(0, 100, 0)));
             var inletParticles = s.Data.GetFlowInlets[0].GetParticles.Count;
             var path = Path.GetTempFileName();
             Assert.True(s.Doc.WriteFile(path, new FileWriteOptions()));
@@ -82,6 +87,9 @@ namespace IxtaRo.Tests
             Assert.Equal(4, d.m_materialType);
             Assert.Equal(2, d.m_frictionType);
             Assert.Equal(1, d.m_timeStepSelect);
+            Assert.Equal(new[] { 1200, 3, 2.5 }, new[] { d.m_tonnage, d.m_inletBeltSpeed, d.m_dischargeBeltSpeed });
+            Assert.Equal(6, d.GetDishBelts.Count);
+            Assert.Equal(new Line(new Point3d(0, 0, 0), new Point3d(0, 100, 0)), d.GetBeltArrowLine);
 
             Assert.Equal("Time: 6 s", d.GetTimeConduit.m_text);
             Assert.Equal("Material No. 4\nModerately \nCohesive", d.GetInfoConduit.m_text);
@@ -96,6 +104,10 @@ namespace IxtaRo.Tests
             Assert.True(d.m_rotationArrowDraws.Single().Enabled);
             Assert.True(d.m_vibrationArrowDraws.Single().Enabled);
             File.Delete(path);
+
+            // Document data of any type that a document does not hold is refused.
+            var foreign = IxtaRoPlugIn.ObjectToByteArray(new System.Text.StringBuilder("x"));
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => IxtaRoPlugIn.ByteArrayToObjectRev2(foreign));
         }
 
         [Fact]
