@@ -224,12 +224,19 @@ namespace IxtaRo
             double curveDischCut = dischCut - curveArea;
             if (projection == 0)
             {
-                // This is a proportional search: the height moves by chord/2 * error * 0.05 each
-                // pass until the area error is within 1e-4 m². The loop has no iteration cap, so
-                // it only ends if the area converges.
+                // This is a proportional search until the area error is within 1e-4 m². Each mm
+                // of height adds at most 2/3 t mm² of area, so a step of the error over that rate
+                // never overshoots. An arc holds at most a half circle, so a chord too short for
+                // the flow never converges and is refused after 1000 passes.
+                int passes = 0;
                 while (Math.Abs(curveDischCut) > err)
                 {
-                    P2.Z += t * (curveDischCut * 0.05);
+                    if (++passes > 1000)
+                    {
+                        Dialogs.ShowMessage("Please select the points again.", "Setup error");
+                        return Result.Failure;
+                    }
+                    P2.Z += curveDischCut * 1.0E06 * 1.5 / t;
                     upAxis = P2 - P0;
 
                     c = NurbsCurve.CreateFromArc(new Arc(P0, upAxis, P1));
@@ -252,9 +259,10 @@ namespace IxtaRo
                 while (Math.Abs(curveDischCut) > err)
                 {
                     // Both top corners move by the same amount, so the top edge stays parallel to
-                    // the base chord.
-                    P0P.Z += t * (curveDischCut * 0.05);
-                    P1P.Z += t * (curveDischCut * 0.05);
+                    // the base chord. The area changes by the chord (2t) per mm of height, so this
+                    // step meets the flow in one pass.
+                    P0P.Z += curveDischCut * 1.0E06 / (2 * t);
+                    P1P.Z += curveDischCut * 1.0E06 / (2 * t);
                     var zLine = new LineCurve(P0, P1);
                     var parallelLine1 = new LineCurve(P0, P0P);
                     var parallelLine2 = new LineCurve(P0P, P1P);

@@ -120,10 +120,14 @@ namespace IxtaRo
 
                 intGetNumber.SetCommandPrompt("Enter height:");
                 intGetNumber.Get();
+                if (intGetNumber.CommandResult() != Result.Success)
+                    return intGetNumber.CommandResult();
                 inletHeight = intGetNumber.Number();
 
                 intGetNumber.SetCommandPrompt("Enter spacing:");
                 intGetNumber.Get();
+                if (intGetNumber.CommandResult() != Result.Success)
+                    return intGetNumber.CommandResult();
                 particleSize = intGetNumber.Number();
             }
 
@@ -264,13 +268,19 @@ namespace IxtaRo
 
             if (solidType == 0)
             {
-                // This loop has no iteration cap, so it runs until the area converges within
-                // 0.0001 m².
+                // This loop runs until the area converges within 0.0001 m². An arc holds at most
+                // a half circle, so an edge too short for the flow is refused after 1000 passes.
+                int passes = 0;
                 while (Math.Abs((vol2)) > coeff_tol)
                 {
-                    // Each step raises the apex by 5% of the area error scaled by half the edge
-                    // length, making the correction proportional to how far off the area is.
-                    midPoint.Z += (L * (vol2 * 0.05));
+                    if (++passes > 1000)
+                    {
+                        Rhino.UI.Dialogs.ShowMessage("Please select the points again.", "Setup error");
+                        return Result.Cancel;
+                    }
+                    // Each step raises the apex by the area error over the steepest growth of the
+                    // area, 2/3 L per mm of height, so the correction never overshoots.
+                    midPoint.Z += (vol2 * 1E06 * 1.5 / L);
                     projectVector = midPoint - pt1;
                     curve = NurbsCurve.CreateFromArc(new Arc(pt1, projectVector, pt2));
 

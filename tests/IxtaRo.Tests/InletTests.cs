@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using IxtaRo;
 using Rhino.Commands;
 using Rhino.Geometry;
@@ -80,6 +81,36 @@ namespace IxtaRo.Tests
             Assert.InRange(Face(inlet).GetArea(), Flow - 100, Flow + 100);
         }
 
+        /// <summary>
+        /// Runs a command that must end: before the height search was mended, some hung.
+        /// </summary>
+        private Result RunToEnd(string command, params string[] answers)
+        {
+            var run = Task.Run(() => s.Run(command, answers));
+            Assert.True(run.Wait(TimeSpan.FromMinutes(1)), command + " did not end");
+            return run.Result;
+        }
+
+        [Fact]
+        public void InletSearchMeetsTheFlowOnLongEdgesAndRefusesTooShortArcs()
+        {
+            var inlet = s.AddInlet(1000, 3);
+            Assert.Equal(Result.Success, RunToEnd("ChuteInlet", "1", "0,0,0", "10000,0,0"));
+            Assert.InRange(Face(inlet).GetArea(), Flow - 100, Flow + 100);
+            Assert.Equal(Result.Success, RunToEnd("ChuteInlet", "0", "0,0,0", "30000,0,0"));
+            Assert.InRange(Face(inlet).GetArea(), Flow - 100, Flow + 100);
+            Assert.Equal(Result.Success, RunToEnd("ChuteInletTest", "0", "0,0,0", "30000,0,0"));
+            Assert.InRange(Face(inlet).GetArea(), Flow - 100, Flow + 100);
+
+            // A half circle on a 300 mm edge holds 0.035 m², less than the flow needs.
+            var face = inlet.GetInletId;
+            Assert.Equal(Result.Failure, RunToEnd("ChuteInlet", "0", "0,0,0", "300,0,0"));
+            Assert.Contains("Please select the points again.", s.Output);
+            Assert.Equal(Result.Cancel, RunToEnd("ChuteInletTest", "0", "0,0,0", "300,0,0"));
+            Assert.Contains("Please select the points again.", s.Output);
+            Assert.Equal(face, s.Doc.Objects.Single().Id);
+        }
+
         [Fact]
         public void InletMistakesLeaveTheDocumentUnchanged()
         {
@@ -98,6 +129,7 @@ namespace IxtaRo.Tests
             Assert.Contains("Invalid options, please try again.", s.Output);
             Assert.Equal(Result.Failure, s.Run("ChuteInlet", "0", "5,5,0", "5,5,0"));
             Assert.Contains("Please select the points again.", s.Output);
+            Assert.Equal(Result.Cancel, s.Run("ChuteInletTest", "1", "200", "", "0,0,0", "1000,0,0"));
 
             Assert.Empty(s.Doc.Objects);
             Assert.All(s.Data.GetFlowInlets, inlet => Assert.Empty(inlet.GetParticles));
