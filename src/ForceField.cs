@@ -49,7 +49,8 @@ namespace IxtaRo
             if (m_bbox.Contains(pointInput))
             {
                 // Getting the projection area
-                Polyline[] curveObject = meshInput.GetOutlines(m_projPlane);
+                // A mesh seen edge-on has no outline and so no projected area.
+                Polyline[] curveObject = meshInput.GetOutlines(m_projPlane) ?? new Polyline[0];
                 List<NurbsCurve> curves = new List<NurbsCurve>();
 
                 for (int i = 0; i < curveObject.Length; i++)
@@ -60,7 +61,7 @@ namespace IxtaRo
 
                 Curve[] joinedOutlines = Curve.JoinCurves(curves);
                 Brep projection = Brep.CreateTrimmedPlane(m_projPlane, joinedOutlines);
-                double projArea = projection.GetArea();
+                double projArea = projection == null ? 0 : projection.GetArea();
 
                 // Velocity is used linearly, not squared, and the density term is left out, so
                 // dragCoeff must carry those factors. The area is in model units.

@@ -44,9 +44,6 @@ namespace IxtaRo
             var geomsDefault = sd.getGeom;
             var transform = sd.GetTransGeom;
             var originalRigids = sd.GetOrigRigids;
-            transform.Clear();
-            // The list has just been cleared, so this loop does not touch any element.
-            transform.ForEach(delegate (Geoms geom) {geom.m_trans_bool = false; });
             
             GetObject go = new GetObject();
             go.SetCommandPrompt("Select a surface or polysurface as the discharge belt");
@@ -108,6 +105,10 @@ namespace IxtaRo
 
                 }
             }
+            // The earlier belt is dropped only once a new one is picked and its entries were read.
+            transform.Clear();
+            // The list has just been cleared, so this loop does not touch any element.
+            transform.ForEach(delegate (Geoms geom) {geom.m_trans_bool = false; });
             var transformIndex = 0;
             
             foreach (Geoms geoms in finalGeom)

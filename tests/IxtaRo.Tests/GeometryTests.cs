@@ -80,6 +80,10 @@ namespace IxtaRo.Tests
             Assert.All(belt, g => Assert.False(g.m_trans_bool));
             Assert.All(belt, g => Assert.Equal(-1, g.m_rowIndex));
             Assert.Equal(6, s.Data.getGeom.Count(g => g.m_trans_bool));
+
+            Assert.Equal(Result.Cancel, s.Run("SelectDischargeBelt", ""));
+            Assert.Equal(belt, s.Data.GetTransGeom);
+            Assert.Equal(6, belt.Count);
         }
 
         [Fact]
@@ -112,6 +116,12 @@ namespace IxtaRo.Tests
             var force = field.CalculateForce(new Point3d(50, 50, 50), mesh, new Vector3d(1, 0, 0), 0.3);
             Assert.Equal(0.5 * 0.3 * 200, force.X, 6);
             Assert.Equal(new[] { 0, 0, 0.0 }, Xyz(field.CalculateForce(new Point3d(150, 50, 50), mesh, new Vector3d(1, 0, 0), 0.3)));
+
+            // A flat mesh seen edge-on from above has no outline, so no area to drag.
+            var flat = new Mesh();
+            foreach (var m in Mesh.CreateFromBrep(new BoundingBox(new Point3d(0, 0, 0), new Point3d(10, 0, 5)).ToBrep(), MeshingParameters.Default))
+                flat.Append(m);
+            Assert.Equal(new[] { 0, 0, 0.0 }, Xyz(field.CalculateForce(new Point3d(50, 50, 50), flat, new Vector3d(1, 0, 0), 0.3)));
         }
 
         [Fact]
