@@ -110,18 +110,20 @@ namespace IxtaRo.Tests
             Assert.Equal(Result.Success, s.Run("SelForceFieldCommand", box.ToString(), "0,0,0", "1,0,0", "2"));
             Assert.Equal(new[] { 2.0, 0, 0 }, Xyz(s.Data.forceFieldList.Single().GetVelocity));
 
-            var mesh = new Mesh();
-            foreach (var m in Mesh.CreateFromBrep(new BoundingBox(new Point3d(0, 0, 0), new Point3d(10, 20, 5)).ToBrep(), MeshingParameters.Default))
-                mesh.Append(m);
+            Mesh BoxMesh(double x, double y, double z)
+            {
+                var meshed = new Mesh();
+                foreach (var m in Mesh.CreateFromBrep(new BoundingBox(new Point3d(0, 0, 0), new Point3d(x, y, z)).ToBrep(), MeshingParameters.Default))
+                    meshed.Append(m);
+                return meshed;
+            }
+            var mesh = BoxMesh(10, 20, 5);
             var force = field.CalculateForce(new Point3d(50, 50, 50), mesh, new Vector3d(1, 0, 0), 0.3);
             Assert.Equal(0.5 * 0.3 * 200, force.X, 6);
             Assert.Equal(new[] { 0, 0, 0.0 }, Xyz(field.CalculateForce(new Point3d(150, 50, 50), mesh, new Vector3d(1, 0, 0), 0.3)));
 
             // A flat mesh seen edge-on from above has no outline, so no area to drag.
-            var flat = new Mesh();
-            foreach (var m in Mesh.CreateFromBrep(new BoundingBox(new Point3d(0, 0, 0), new Point3d(10, 0, 5)).ToBrep(), MeshingParameters.Default))
-                flat.Append(m);
-            Assert.Equal(new[] { 0, 0, 0.0 }, Xyz(field.CalculateForce(new Point3d(50, 50, 50), flat, new Vector3d(1, 0, 0), 0.3)));
+            Assert.Equal(new[] { 0, 0, 0.0 }, Xyz(field.CalculateForce(new Point3d(50, 50, 50), BoxMesh(10, 0, 5), new Vector3d(1, 0, 0), 0.3)));
         }
 
         [Fact]
