@@ -63,7 +63,7 @@ namespace IxtaRo
             // values taken at this moment rather than the live particle objects.
             List<FlexPartProto> flexList = xx.SimulationData.GetParticle.ToList().ConvertAll(x =>
             {
-                return x.ConverToFlexPartProto();
+                return x.ConvertToFlexPartProto();
             });
 
             double totalTicks = xx.SimulationData.GetTotalTick;

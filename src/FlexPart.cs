@@ -28,7 +28,7 @@ namespace IxtaRo
             m_showSphere = showSphere;
         }
 
-        public FlexPartProto ConverToFlexPartProto()
+        public FlexPartProto ConvertToFlexPartProto()
         {
             return new FlexPartProto
             {

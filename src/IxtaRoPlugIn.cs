@@ -77,7 +77,7 @@ namespace IxtaRo
             List<SimData.DrawArrowHeadsConduitCommon> vibArrows = SimulationData.m_vibrationArrowDraws;
             SimData.InfoConduit infoConduit = SimulationData.GetInfoConduit;
             SimData.GeomInfoConduit geomConduit = SimulationData.GetGeomInfoConduit;
-            SimData.RigidConduit rigidConduit = SimulationData.m_rigidConduit_test;
+            SimData.RigidConduit rigidConduit = SimulationData.m_rigidConduit;
             SimData.WatermarkConduit watermarkConduit = SimulationData.m_watermarkConduit;
             if (conduit != null)
                 conduit.Enabled = false;
@@ -122,7 +122,7 @@ namespace IxtaRo
             if (flex != null)
                 Dictionary.Set("Flex", ObjectToByteArray(flex));
             List<FlexPartProto> partProtoList = SimulationData.GetParticle
-                .ConvertAll(x => x.ConverToFlexPartProto()).ToList();
+                .ConvertAll(x => x.ConvertToFlexPartProto()).ToList();
             Dictionary.Set("ParticlesInfo", ObjectToByteArrayProto(partProtoList));
 
             var flexGeom = SimulationData.getGeom;
@@ -153,7 +153,7 @@ namespace IxtaRo
             var beltArrow = SimulationData.GetBeltArrowLine;
             Dictionary.Set("BeltLine", beltArrow);
 
-            var disBelts = SimulationData.GetDishBelts;
+            var disBelts = SimulationData.GetTransGeom;
             if (disBelts != null)
                 Dictionary.Set("DisBelts", ObjectToByteArray(disBelts));
             var disBeltDir = SimulationData.GetDisBeltDir;
@@ -451,8 +451,8 @@ namespace IxtaRo
             // The belt line and direction are read from the belt entries.
             if (dictionary.ContainsKey("DisBelts"))
             {
-                SimulationData.GetDishBelts.Clear();
-                SimulationData.GetDishBelts.AddRange((List<Geoms>)ByteArrayToObjectRev2(dictionary.GetBytes("DisBelts")));
+                SimulationData.GetTransGeom.Clear();
+                SimulationData.GetTransGeom.AddRange((List<Geoms>)ByteArrayToObjectRev2(dictionary.GetBytes("DisBelts")));
             }
             if (dictionary.ContainsKey("BulkDensity"))
                 SimulationData.m_bulkDensity = dictionary.GetDouble("BulkDensity");
@@ -699,7 +699,7 @@ namespace IxtaRo
                 SimulationData.SetConduit(conduit);
 
                 // draw the rigids
-                var rigidConduit = SimulationData.m_rigidConduit_test;
+                var rigidConduit = SimulationData.m_rigidConduit;
                 Mesh allMesh = new Mesh();
                 rigidsFlex.ForEach(rigid =>
                 {

@@ -80,7 +80,7 @@ namespace IxtaRo
 
             rigids.Clear();
 
-            SimData.RigidConduit cdt = plugin.SimulationData.m_rigidConduit_test;
+            SimData.RigidConduit cdt = plugin.SimulationData.m_rigidConduit;
             if (cdt != null)
             {
                 cdt.Enabled = false;

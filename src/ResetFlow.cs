@@ -72,7 +72,7 @@ namespace IxtaRo
 			flex.SetRigidsToZero();
 
 			// turn spheres visual off
-			SimData.RigidConduit tmpRC = plugin.SimulationData.m_rigidConduit_test;
+			SimData.RigidConduit tmpRC = plugin.SimulationData.m_rigidConduit;
 			if (tmpRC != null)
 			{
 				tmpRC.Enabled = false;

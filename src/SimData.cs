@@ -42,7 +42,7 @@ namespace IxtaRo
         public List<DrawArrowHeadsConduitCommon> m_beltArrowDraws;
         public List<DrawArrowHeadsConduitCommon> m_rotationArrowDraws;
         public List<DrawArrowHeadsConduitCommon> m_vibrationArrowDraws;
-        public RigidConduit m_rigidConduit_test;
+        public RigidConduit m_rigidConduit;
         public WatermarkConduit m_watermarkConduit;
         public List<ForceField> forceFieldList { get; set; }
         public List<RestoreClass> m_restorePoints;
@@ -78,7 +78,7 @@ namespace IxtaRo
             m_timeConduit = new TimeConduit();
             m_infoConduit = new InfoConduit();
             m_geomInfoConduit = new GeomInfoConduit();
-            m_rigidConduit_test = new RigidConduit();
+            m_rigidConduit = new RigidConduit();
             m_watermarkConduit = new WatermarkConduit();
             Dispose();
         }
@@ -186,7 +186,6 @@ namespace IxtaRo
         /// The discharge belts: collision entries that move by translation.
         /// </summary>
         public List<Geoms> GetTransGeom => m_transGeom;
-        public List<Geoms> GetDishBelts => m_transGeom;
         public Vector3d GetDisBeltDir => m_transGeom.Count > 0 ? m_transGeom[0].GetDirection : new Vector3d();
         public Line GetBeltArrowLine => m_transGeom.Count > 0 ? m_transGeom[0].GetArrow : new Line();
 

@@ -88,7 +88,7 @@ namespace IxtaRo.Tests
             Assert.Equal(2, d.m_frictionType);
             Assert.Equal(1, d.m_timeStepSelect);
             Assert.Equal(new[] { 1200, 3, 2.5 }, new[] { d.m_tonnage, d.m_inletBeltSpeed, d.m_dischargeBeltSpeed });
-            Assert.Equal(6, d.GetDishBelts.Count);
+            Assert.Equal(6, d.GetTransGeom.Count);
             Assert.Equal(new Line(new Point3d(0, 0, 0), new Point3d(0, 100, 0)), d.GetBeltArrowLine);
 
             Assert.Equal("Time: 6 s", d.GetTimeConduit.m_text);
@@ -98,8 +98,8 @@ namespace IxtaRo.Tests
             Assert.Equal(new[] { new Point3d(10, 10, 10), new Point3d(500, 500, 500) }, drawn.Points);
             Assert.Equal(new[] { d.velocityColorTurbo(1000), d.velocityColorTurbo(3000) }, drawn.Colors.Select(c => c.ToArgb()));
             Assert.NotEqual(drawn.Colors[0], drawn.Colors[1]);
-            Assert.True(d.m_rigidConduit_test.Enabled);
-            Assert.Equal(new BoundingBox(new Point3d(100, 100, 100), new Point3d(200, 200, 200)), d.m_rigidConduit_test.m_mesh.GetBoundingBox(true));
+            Assert.True(d.m_rigidConduit.Enabled);
+            Assert.Equal(new BoundingBox(new Point3d(100, 100, 100), new Point3d(200, 200, 200)), d.m_rigidConduit.m_mesh.GetBoundingBox(true));
             Assert.True(d.m_inletArrowDraws.Single().Enabled);
             Assert.True(d.m_rotationArrowDraws.Single().Enabled);
             Assert.True(d.m_vibrationArrowDraws.Single().Enabled);
@@ -117,7 +117,7 @@ namespace IxtaRo.Tests
             s.Plugin.RedrawAll(s.Doc);
             var conduits = new Rhino.Display.DisplayConduit[]
             {
-                s.Data.getConduit, s.Data.GetTimeConduit, s.Data.GetInfoConduit, s.Data.m_rigidConduit_test,
+                s.Data.getConduit, s.Data.GetTimeConduit, s.Data.GetInfoConduit, s.Data.m_rigidConduit,
                 s.Data.m_watermarkConduit, s.Data.getLegendConduit, s.Data.m_inletArrowDraws[0], s.Data.m_rotationArrowDraws[0]
             };
             Assert.All(conduits, c => Assert.True(c.Enabled));
