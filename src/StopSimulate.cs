@@ -56,10 +56,10 @@ namespace IxtaRo
 			// Panel buttons are re-enabled only while a form is active.
 			if (form_active != null)
             {
-				Forms.MainPanelTab.ToggleButton2(true);
-				Forms.MainPanelTab.ToggleButton3(true);
-				Forms.MainPanelTab.ToggleButton4(true);
-				Forms.MainPanelTab.ToggleButton14(true);
+				Forms.MainPanelTab.ToggleInletButton(true);
+				Forms.MainPanelTab.ToggleCollisionGeometryButton(true);
+				Forms.MainPanelTab.ToggleResetFlowButton(true);
+				Forms.MainPanelTab.ToggleResetAllButton(true);
 			}
 
 			return Result.Success;

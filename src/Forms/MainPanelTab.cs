@@ -25,10 +25,10 @@ namespace IxtaRo.Forms
         internal NumericUpDown numInletSpeed = new NumericUpDown { Maximum = 100, DecimalPlaces = 2 };
         internal Button buttonAddInlet = new Button { Text = "Add inlet" };
         internal ComboBox comboInlet = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
-        internal Button button2 = new Button { Text = "Inlet" };
-        internal Button button3 = new Button { Text = "Collision geometry" };
-        internal Button button4 = new Button { Text = "Reset flow" };
-        internal Button button14 = new Button { Text = "Reset all" };
+        internal Button buttonInlet = new Button { Text = "Inlet" };
+        internal Button buttonCollisionGeometry = new Button { Text = "Collision geometry" };
+        internal Button buttonResetFlow = new Button { Text = "Reset flow" };
+        internal Button buttonResetAll = new Button { Text = "Reset all" };
 
         public MainPanelTab()
         {
@@ -57,8 +57,8 @@ namespace IxtaRo.Forms
             AddRow(table, "Inlet belt speed (m/s)", numInletSpeed);
             AddRow(table, "Inlet", comboInlet);
             AddRow(table, "", buttonAddInlet);
-            AddRow(table, button2, button3);
-            AddRow(table, button4, button14);
+            AddRow(table, buttonInlet, buttonCollisionGeometry);
+            AddRow(table, buttonResetFlow, buttonResetAll);
             ApplyButtonStates();
 
             numBulkDensity.ValueChanged += (s, e) => Data.m_bulkDensity = (double)numBulkDensity.Value;
@@ -102,10 +102,10 @@ namespace IxtaRo.Forms
                 comboInlet.Items.Add("Inlet " + Data.GetFlowInlets.Count);
                 comboInlet.SelectedIndex = Data.GetFlowInlets.Count - 1;
             };
-            button2.Click += (s, e) => RhinoApp.RunScript("ChuteInlet", false);
-            button3.Click += (s, e) => RhinoApp.RunScript("SelectGeometryForPhysics", false);
-            button4.Click += (s, e) => RhinoApp.RunScript("ResetFlow", false);
-            button14.Click += (s, e) => RhinoApp.RunScript("ResetAll", false);
+            buttonInlet.Click += (s, e) => RhinoApp.RunScript("ChuteInlet", false);
+            buttonCollisionGeometry.Click += (s, e) => RhinoApp.RunScript("SelectGeometryForPhysics", false);
+            buttonResetFlow.Click += (s, e) => RhinoApp.RunScript("ResetFlow", false);
+            buttonResetAll.Click += (s, e) => RhinoApp.RunScript("ResetAll", false);
             FormClosed += (s, e) => s_instance = null;
         }
 
@@ -131,10 +131,10 @@ namespace IxtaRo.Forms
             s_instance.radioSpeedColour.Checked = selection != 0;
         }
 
-        public static void ToggleButton2(bool enable) { ToggleButton(0, enable); }
-        public static void ToggleButton3(bool enable) { ToggleButton(1, enable); }
-        public static void ToggleButton4(bool enable) { ToggleButton(2, enable); }
-        public static void ToggleButton14(bool enable) { ToggleButton(3, enable); }
+        public static void ToggleInletButton(bool enable) { ToggleButton(0, enable); }
+        public static void ToggleCollisionGeometryButton(bool enable) { ToggleButton(1, enable); }
+        public static void ToggleResetFlowButton(bool enable) { ToggleButton(2, enable); }
+        public static void ToggleResetAllButton(bool enable) { ToggleButton(3, enable); }
 
         /// <summary>
         /// The state is kept while no panel is open and given to the next one.
@@ -147,10 +147,10 @@ namespace IxtaRo.Forms
 
         private void ApplyButtonStates()
         {
-            button2.Enabled = s_buttonEnabled[0];
-            button3.Enabled = s_buttonEnabled[1];
-            button4.Enabled = s_buttonEnabled[2];
-            button14.Enabled = s_buttonEnabled[3];
+            buttonInlet.Enabled = s_buttonEnabled[0];
+            buttonCollisionGeometry.Enabled = s_buttonEnabled[1];
+            buttonResetFlow.Enabled = s_buttonEnabled[2];
+            buttonResetAll.Enabled = s_buttonEnabled[3];
         }
     }
 }

@@ -62,15 +62,15 @@ namespace IxtaRo.Tests
             Assert.Equal(new[] { 3.0, 2 }, s.Data.GetFlowInlets.Select(i => i.m_inletBeltSpeed));
 
             s.Type("0", "0,0,0", "1000,0,0");
-            panel.button2.PerformClick();
+            panel.buttonInlet.PerformClick();
             Assert.NotEmpty(s.Data.GetFlowInlets[0].GetParticles);
             s.Type(s.AddBox(0, 0, 0, 10, 10, 10).ToString());
-            panel.button3.PerformClick();
+            panel.buttonCollisionGeometry.PerformClick();
             Assert.Single(s.Data.GetAllGeoms);
             s.Data.SetParticles(new List<FlexPart> { new FlexPart(new Point3d(), new Vector3d(), 0, false, 0, 1, true) });
-            panel.button4.PerformClick();
+            panel.buttonResetFlow.PerformClick();
             Assert.Empty(s.Data.GetParticle);
-            panel.button14.PerformClick();
+            panel.buttonResetAll.PerformClick();
             Assert.Empty(s.Data.GetAllGeoms);
             Assert.Empty(s.Data.GetFlowInlets[0].GetParticles);
 
@@ -98,16 +98,16 @@ namespace IxtaRo.Tests
             }
             var particles = new List<FlexPart> { new FlexPart(new Point3d(1, 2, 3), new Vector3d(), 0, false, 0, 1, true) };
             s.Data.SetParticles(particles);
-            MainPanelTab.ToggleButton2(false);
-            MainPanelTab.ToggleButton3(false);
-            MainPanelTab.ToggleButton4(false);
-            MainPanelTab.ToggleButton14(false);
-            Assert.False(panel.button2.Enabled || panel.button3.Enabled || panel.button4.Enabled || panel.button14.Enabled);
+            MainPanelTab.ToggleInletButton(false);
+            MainPanelTab.ToggleCollisionGeometryButton(false);
+            MainPanelTab.ToggleResetFlowButton(false);
+            MainPanelTab.ToggleResetAllButton(false);
+            Assert.False(panel.buttonInlet.Enabled || panel.buttonCollisionGeometry.Enabled || panel.buttonResetFlow.Enabled || panel.buttonResetAll.Enabled);
 
             Assert.Equal(Result.Success, s.Run("StopSimulation"));
             Assert.True(s.Data.GetTokenSource.IsCancellationRequested);
             Assert.Same(particles, s.Data.GetParticle);
-            Assert.True(panel.button2.Enabled && panel.button3.Enabled && panel.button4.Enabled && panel.button14.Enabled);
+            Assert.True(panel.buttonInlet.Enabled && panel.buttonCollisionGeometry.Enabled && panel.buttonResetFlow.Enabled && panel.buttonResetAll.Enabled);
         }
     }
 }
