@@ -56,13 +56,13 @@ namespace IxtaRo
             var P2 = new Point3d();
 
             // get option to choose parabolic option or rectangular option
-            int ch = plugin.SimulationData.m_localInletIndex;
+            int inletIndex = plugin.SimulationData.m_localInletIndex;
             List<FlowInlet> flowInlets = plugin.SimulationData.GetFlowInlets;
             FlowInlet spout = new FlowInlet();
             
             // A negative index means no inlet is selected, and flowInlets is never indexed in that
             // case.
-            if (ch > -1) {spout = flowInlets[ch];}
+            if (inletIndex > -1) {spout = flowInlets[inletIndex];}
             else
                 {
                     
@@ -79,7 +79,7 @@ namespace IxtaRo
             if (simBulkDensity == 0) { simBulkDensity = 1800d; }
 
             double cdImpact = 60.0;
-            double particlesPerMinute = simBulkDensity / 0.6;
+            double particleDensity = simBulkDensity / 0.6;
             double particleSize = plugin.SimulationData.getParticleSize();
 
             // Both values act as divisors or scale factors in dischCut and the particle count, so
@@ -192,30 +192,30 @@ namespace IxtaRo
 
             // do boundary shoot calculation
             double dischCut = tonnage * 1000 / 3600 / (beltSpeed * 0.001) / simBulkDensity;
-            double cosd = Math.Sin(cdImpact * Math.PI / 180);
-            Plane downSample = new Plane();
+            double sinImpact = Math.Sin(cdImpact * Math.PI / 180);
+            Plane inletPlane = new Plane();
 
             // various logic for interpolation of flow projection
             if (projection == 0)
             {
                 // The plane passes through the chord and the apex, so its normal is the direction
                 // the material leaves the inlet.
-                downSample = new Plane(P0, P1, P2);
-                if (!downSample.IsValid)
+                inletPlane = new Plane(P0, P1, P2);
+                if (!inletPlane.IsValid)
                 {
                     return Rhino.Commands.Result.Failure;
                 }
             }
             else if (projection == 1)
             {
-                downSample = new Plane(P0, P1, P0P);
-                if (!downSample.IsValid)
+                inletPlane = new Plane(P0, P1, P0P);
+                if (!inletPlane.IsValid)
                 {
                     return Rhino.Commands.Result.Failure;
                 }
             }
 
-            Brep breps = Brep.CreateTrimmedPlane(downSample, cu);
+            Brep breps = Brep.CreateTrimmedPlane(inletPlane, cu);
             // The Brep area is in mm² and is scaled to m² so it can be compared with dischCut.
             double curveArea = breps.GetArea() * 1.0E-06;
             double err = 0.0001;
@@ -246,8 +246,8 @@ namespace IxtaRo
                     curves.Add(line.ToNurbsCurve());
 
                     cu = Curve.JoinCurves(curves);
-                    downSample = new Plane(P0, P1, P2);
-                    breps = Brep.CreateTrimmedPlane(downSample, cu);
+                    inletPlane = new Plane(P0, P1, P2);
+                    breps = Brep.CreateTrimmedPlane(inletPlane, cu);
 
                     curveArea = breps.GetArea() * 1.0E-06;
 
@@ -275,8 +275,8 @@ namespace IxtaRo
                     curves.Add(parallelLine3.ToNurbsCurve());
 
                     cu = Curve.JoinCurves(curves);
-                    downSample = new Plane(P0, P1, P0P);
-                    breps = Brep.CreateTrimmedPlane(downSample, cu);
+                    inletPlane = new Plane(P0, P1, P0P);
+                    breps = Brep.CreateTrimmedPlane(inletPlane, cu);
 
                     curveArea = breps.GetArea() * 1.0E-06;
 
@@ -313,8 +313,8 @@ namespace IxtaRo
 
             //PROJECT EMISSION
 
-            double dX = P0.X - downSample.OriginX;
-            double dZ = P0.Z - downSample.OriginZ;
+            double dX = P0.X - inletPlane.OriginX;
+            double dZ = P0.Z - inletPlane.OriginZ;
 
             double xx, zz;
             // The grid is 120 × 120 candidate positions. Only points that fall inside the inlet
@@ -328,24 +328,23 @@ namespace IxtaRo
 
             // tan(30°) gives the half-row offset (about 0.289 * particleSize) applied to odd
             // columns so that they nest against even ones.
-            double wi = 0.5 * particleSize * Math.Tan(0.5235987755982988);
+            double wi = 0.5 * particleSize * Math.Tan(Math.PI / 6);
 
             Vector3d deltaVector = new Vector3d(0, 0, 0);
-            // Despite its name, this holds the solver time step. It converts the mass flow into
-            // the number of particles allowed.
-            double partDensity = plugin.SimulationData.getFlex.GetTimeStep();
+            // The solver time step converts the mass flow into the number of particles allowed.
+            double timeStep = plugin.SimulationData.getFlex.GetTimeStep();
             int particleCounter = 0;
 
-            // This is sphere volume in m³ times particlesPerMinute, which is used as the
-            // per-particle mass factor. maxParticleCount is then (kg/s × time step) / that mass.
-            double partMass = 4.0 * (Math.PI / 3.0) * Math.Pow(particleSize * 0.001 * 0.5, 3) * particlesPerMinute;
-            int maxParticleCount = Convert.ToInt32(tonnage / 3.6 * partDensity / partMass);
+            // This is sphere volume in m³ times the particle density: the mass of one particle.
+            // maxParticleCount is then (kg/s × time step) / that mass.
+            double partMass = 4.0 * (Math.PI / 3.0) * Math.Pow(particleSize * 0.001 * 0.5, 3) * particleDensity;
+            int maxParticleCount = Convert.ToInt32(tonnage / 3.6 * timeStep / partMass);
 
-            deltaVector = downSample.ZAxis;
+            deltaVector = inletPlane.ZAxis;
             deltaVector.Unitize();
             deltaVector *= velocity;
             startVelocity.Add(deltaVector);
-            Vector3d inletD = downSample.ZAxis;
+            Vector3d inletD = inletPlane.ZAxis;
             inletD.Unitize();
             Transform xformMirror = Transform.Mirror(P2, inletD);
 
@@ -369,22 +368,20 @@ namespace IxtaRo
 
                     ends = zz + (1.0 * i * (Math.Sin(Math.PI / 3.0) * particleSize));
 
-                    Point3d pt = downSample.PointAt(starts, ends);
+                    Point3d pt = inletPlane.PointAt(starts, ends);
 
                     // Coincident is accepted with tolerance "spacing" so that particles touching
                     // the edge are kept.
-                    if (((cu[0].Contains(pt, downSample, spacing)) == PointContainment.Inside) ||
-                             (cu[0].Contains(pt, downSample, spacing) == PointContainment.Coincident))
+                    if (((cu[0].Contains(pt, inletPlane, spacing)) == PointContainment.Inside) ||
+                             (cu[0].Contains(pt, inletPlane, spacing) == PointContainment.Coincident))
                     {
                         // The first column is mirrored about the plane through P2 whose normal is
                         // the flow direction.
                         pt.Transform(xformMirror);
-                        Point3d position = new Point3d(pt.X, pt.Y, pt.Z);
-                        Vector3d velocity3d = new Vector3d(deltaVector.X, deltaVector.Y, deltaVector.Z);
-                        float mass = (float)(1.0 / partMass);
+                        float invMass = (float)(1.0 / partMass);
                         bool isInlet = true;
                         bool showSphere = true;
-                        var particle = new FlexPart(position, velocity3d, 0, isInlet, 0, (double)mass, showSphere);
+                        var particle = new FlexPart(pt, deltaVector, 0, isInlet, 0, invMass, showSphere);
 
                         spout.AddInletParticle(particle);
 
@@ -394,13 +391,13 @@ namespace IxtaRo
             }
 
             // don't start with 0, as it will create the parallel lines of particles we don't want
-            double curveLent, multi, upWardBurst, velocityUp, velocityDown;
+            double travelTime, drop, gravity, previousFallVelocity, fallVelocity;
             int columnCount = 20;
-            curveLent = 0;
-            multi = 0;
-            upWardBurst = -9810;
-            velocityUp = 0;
-            velocityDown = 0;
+            travelTime = 0;
+            drop = 0;
+            gravity = -9810;
+            previousFallVelocity = 0;
+            fallVelocity = 0;
             var movement = new Vector3d(0, 0, 0);
 
             // Columns start at k=1 because k=0 would duplicate the base layer, which gives the
@@ -409,25 +406,25 @@ namespace IxtaRo
             {
                 // This is the time to travel k particle spacings along the flow at belt speed.
                 // Gravity (-9810 mm/s²) is then applied over that time.
-                curveLent = k * particleSize * cosd / velocity;
-                velocityDown = (upWardBurst * curveLent);
-                Vector3d velocityBuffer = new Vector3d(0, 0, velocityUp);
-                Vector3d velocityBuffer2 = new Vector3d(0, 0, velocityDown);
+                travelTime = k * particleSize * sinImpact / velocity;
+                fallVelocity = (gravity * travelTime);
+                Vector3d velocityBuffer = new Vector3d(0, 0, previousFallVelocity);
+                Vector3d velocityBuffer2 = new Vector3d(0, 0, fallVelocity);
 
                 // The previous column's gravity term is removed before the new one is added, so
                 // each column carries only v_z = g·t for its own time.
                 deltaVector -= velocityBuffer;
                 deltaVector += velocityBuffer2;
 
-                velocityUp = velocityDown;
+                previousFallVelocity = fallVelocity;
 
-                movement = downSample.ZAxis;
+                movement = inletPlane.ZAxis;
                 movement.Unitize();
-                movement *= (k * particleSize * cosd);
+                movement *= (k * particleSize * sinImpact);
 
                 // This is the ballistic drop ½·g·t², added to the straight-line forward offset.
-                multi = 0.5 * upWardBurst * curveLent * curveLent;
-                movement.Z += multi;
+                drop = 0.5 * gravity * travelTime * travelTime;
+                movement.Z += drop;
 
                 Transform forwardT = Transform.Translation(movement);
 
@@ -459,22 +456,20 @@ namespace IxtaRo
 
                         ends = zz + (1.0 * i * (Math.Sin(Math.PI / 3.0) * particleSize));
 
-                        Point3d pt = downSample.PointAt(starts, ends);
+                        Point3d pt = inletPlane.PointAt(starts, ends);
 
-                        if (((cu[0].Contains(pt, downSample, spacing)) == PointContainment.Inside) ||
-                             (cu[0].Contains(pt, downSample, spacing) == PointContainment.Coincident))
+                        if (((cu[0].Contains(pt, inletPlane, spacing)) == PointContainment.Inside) ||
+                             (cu[0].Contains(pt, inletPlane, spacing) == PointContainment.Coincident))
                         {
                             // Columns stop adding particles once the count reaches the mass-flow
                             // limit. The first layer is not subject to this cap.
                             if (particleCounter <= maxParticleCount)
                             {
                                 pt.Transform(forwardT);
-                                Point3d position = new Point3d(pt.X, pt.Y, pt.Z);
-                                Vector3d velocity3d = new Vector3d(deltaVector.X, deltaVector.Y, deltaVector.Z);
-                                float mass = (float)(1.0 / partMass);
+                                float invMass = (float)(1.0 / partMass);
                                 bool isInlet = true;
                                 bool showSphere = true;
-                                var particle = new FlexPart(position, velocity3d, 0, isInlet, 0, (double)mass, showSphere);
+                                var particle = new FlexPart(pt, deltaVector, 0, isInlet, 0, invMass, showSphere);
 
                                 spout.AddInletParticle(particle);
                                 particleCounter++;
@@ -484,21 +479,21 @@ namespace IxtaRo
                 }
             }
 
-            double animationTime = 1/1;
+            double animationTime = 1;
             plugin.SimulationData.m_inletTime = animationTime;
 
-            plugin.SimulationData.SetInletDir(downSample.ZAxis);
+            plugin.SimulationData.SetInletDir(inletPlane.ZAxis);
             List<DrawArrowHeadsConduitCommon> flowConduits = plugin.SimulationData.m_inletArrowDraws;
-            var vector = downSample.ZAxis;
+            var vector = inletPlane.ZAxis;
             P0 = line.PointAtLength(t);
             Line newLine = new Line(P0, vector, 1000.0);
 
             // The arrow list is indexed by inlet. An existing slot has its old conduit disabled
             // before it is replaced, so it stops drawing.
-            if (flowConduits.Count >= ch + 1)
+            if (flowConduits.Count >= inletIndex + 1)
             {
                 
-                DrawArrowHeadsConduitCommon curConduit = flowConduits[ch];
+                DrawArrowHeadsConduitCommon curConduit = flowConduits[inletIndex];
                 if (curConduit != null)
                 {
                     if (curConduit.m_line.IsValid)
@@ -508,7 +503,7 @@ namespace IxtaRo
                 }
                 curConduit = new DrawArrowHeadsConduitCommon(newLine, 20, 0.0);
                 curConduit.Enabled = true;
-                plugin.SimulationData.m_inletArrowDraws[ch] = curConduit;
+                plugin.SimulationData.m_inletArrowDraws[inletIndex] = curConduit;
             } else
             {
                 DrawArrowHeadsConduitCommon curConduit = new DrawArrowHeadsConduitCommon(newLine, 20, 0.0);
@@ -518,8 +513,8 @@ namespace IxtaRo
 
             vector.Unitize();
             spout.SetInletDirection(vector, newLine, inletHandle);
-            spout.SetIndex(ch);
-            plugin.SimulationData.SetFlowInlet(spout, ch);
+            spout.SetIndex(inletIndex);
+            plugin.SimulationData.SetFlowInlet(spout, inletIndex);
             doc.Views.Redraw();
                 return Rhino.Commands.Result.Success;
         }

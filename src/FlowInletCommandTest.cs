@@ -21,7 +21,7 @@ namespace IxtaRo
             _instance = this;
         }
 
-        ///<summary>The only instance of the MyCommand command.</summary>
+        ///<summary>The only instance of the FlowInletCommandTest command.</summary>
         public static FlowInletCommandTest Instance
         {
             
@@ -174,7 +174,7 @@ namespace IxtaRo
             Plane inletPlane;
             Brep solid;
             double area2;
-            double z_axis;
+            double sin60;
 
 
             if (solidType == 0)
@@ -197,7 +197,6 @@ namespace IxtaRo
             }
             else if (solidType == 1)
             {
-                // New geometry generation 20/12/2024
                 L = project.Length / 2;
 
                 midPoint = edgeLine.PointAtLength(L);
@@ -229,7 +228,7 @@ namespace IxtaRo
 
             // 2. Using a 3D representation of the geometry - use the curve for calculating the surface area
 
-            z_axis = Math.Sin(Math.PI / 3);
+            sin60 = Math.Sin(Math.PI / 3);
 
 
             // Creating the surface
@@ -347,18 +346,18 @@ namespace IxtaRo
             // A tolerance of 20% of the spacing also counts points that fall just on the boundary.
             double error = particleSize * .2;
 
-            double testing;
+            double gridX;
             double particleMass;
 
             double radius;
 
-            double numConstant;
+            double gridY;
             int particlesCount;
             Vector3d velocityVector = new Vector3d(0, 0, 0);
 
             double y_offset = (0.5 * particleSize * Math.Tan(Math.PI / 6));
 
-            double trav_speed = veloxPlugin.SimulationData.getFlex.GetTimeStep();
+            double timeStep = veloxPlugin.SimulationData.getFlex.GetTimeStep();
             particlesCount = 0;
 
             radius = (0.5 * particleSize);
@@ -369,7 +368,7 @@ namespace IxtaRo
             // This is the particle budget for one time step: t/h divided by 3.6 gives kg/s,
             // multiplied by the time step gives kg, and divided by particle mass gives the count.
             // Only the extra layers are capped by it.
-            int num = Convert.ToInt32(tonnageInput / 3.6 * trav_speed / particleMass);
+            int maxParticleCount = Convert.ToInt32(tonnageInput / 3.6 * timeStep / particleMass);
 
             velocityVector = inletPlane.ZAxis;
             velocityVector.Unitize();
@@ -397,16 +396,16 @@ namespace IxtaRo
                     // pattern.
                     if (i % 2 == 0)
                     {
-                        testing = xParticle + 0.5 * particleSize + j * particleSize;
+                        gridX = xParticle + 0.5 * particleSize + j * particleSize;
                     }
                     else
                     {
-                        testing = xParticle + j * particleSize;
+                        gridX = xParticle + j * particleSize;
                     }
 
-                    numConstant = yParticle + i * z_axis * particleSize;
+                    gridY = yParticle + i * sin60 * particleSize;
 
-                    Point3d pt = inletPlane.PointAt(testing, numConstant);
+                    Point3d pt = inletPlane.PointAt(gridX, gridY);
 
                     // Check if it is inside the drawn rectangular region.
                     if (newcurves[0].Contains(pt, inletPlane, error) == PointContainment.Inside || newcurves[0].Contains(pt, inletPlane, error) == PointContainment.Coincident)
@@ -415,17 +414,13 @@ namespace IxtaRo
                         pt.Transform(mirror);
 
                         // Create the particle at the current position and with the given velocity
-                        Point3d position = new Point3d(pt.X, pt.Y, pt.Z);
-                        Vector3d velocity = new Vector3d(velocityVector.X, velocityVector.Y, velocityVector.Z);
-
                         int type = 0;
                         int family = 0; // do not create sub particle
-                        // The inverse mass is passed as the density argument.
-                        float density = (float)(1.0 / particleMass);
-                        bool rigid = true;
-                        bool fluid = true;
+                        float invMass = (float)(1.0 / particleMass);
+                        bool isInlet = true;
+                        bool showSphere = true;
 
-                        FlexPart particle = new FlexPart(position, velocity, type, rigid, family, density, fluid);
+                        FlexPart particle = new FlexPart(pt, velocityVector, type, isInlet, family, invMass, showSphere);
                         inlet.AddInletParticle(particle);
 
                         particlesCount++;
@@ -433,25 +428,24 @@ namespace IxtaRo
                 }
             }
 
-            // Rotation tool -- first layer
-            int counter = 20;
-            double dy_new = 0;
-            double totalMassFlow = 0;
-            double m_g = -9810;
+            int layerCount = 20;
+            double fallVelocity = 0;
+            double previousFallVelocity = 0;
+            double gravity = -9810;
 
             // Extra layers are only built for the parabolic inlet; the rectangular inlet gets a
             // single layer.
             if (solidType != 1)
             {
-                for (int translationCoe = 1; translationCoe < counter; translationCoe++)
+                for (int k = 1; k < layerCount; k++)
                 {
                     // This is the time for the stream to travel back to this layer at belt speed,
                     // with the distance in mm and the speed in mm/s.
-                    double magnitude = (translationCoe * particleSize * z_axis) / beltSpeedInput;
-                    dy_new = m_g * magnitude;
+                    double travelTime = (k * particleSize * sin60) / beltSpeedInput;
+                    fallVelocity = gravity * travelTime;
 
-                    Vector3d translationVectorActual = new Vector3d(0, 0, dy_new);
-                    Vector3d transAmtActual = new Vector3d(0, 0, totalMassFlow);
+                    Vector3d translationVectorActual = new Vector3d(0, 0, fallVelocity);
+                    Vector3d transAmtActual = new Vector3d(0, 0, previousFallVelocity);
 
                     // The previous layer's gravity term is removed before the new one is added, so
                     // the velocity carries only the current layer's drop, not the sum of all
@@ -459,18 +453,18 @@ namespace IxtaRo
                     velocityVector -= transAmtActual;
                     velocityVector += translationVectorActual;
 
-                    totalMassFlow = dy_new;
+                    previousFallVelocity = fallVelocity;
 
                     projdirNoMirror = inletPlane.ZAxis;
                     projdirNoMirror.Unitize();
 
-                    projdirNoMirror *= translationCoe * particleSize * z_axis;
+                    projdirNoMirror *= k * particleSize * sin60;
 
                     // Each layer is lowered by ½·g·t² with g in mm/s², so it follows a ballistic
                     // path behind the face.
-                    double dx_term = 0.5 * m_g * magnitude * magnitude;
+                    double drop = 0.5 * gravity * travelTime * travelTime;
 
-                    projdirNoMirror.Z += dx_term;
+                    projdirNoMirror.Z += drop;
 
                     Transform change = Transform.Translation(projdirNoMirror);
 
@@ -480,7 +474,7 @@ namespace IxtaRo
                         {
                             // Layers alternate their in-plane shift so each layer nests into the
                             // hollows of the one before it.
-                            if (translationCoe % 2 == 0)
+                            if (k % 2 == 0)
                             {
                                 xParticle = xOffset;
                                 yParticle = zOffset;
@@ -493,35 +487,32 @@ namespace IxtaRo
 
                             if (i % 2 == 0)
                             {
-                                testing = xParticle + 0.5 * particleSize + j * particleSize;
+                                gridX = xParticle + 0.5 * particleSize + j * particleSize;
                             }
                             else
                             {
-                                testing = xParticle + j * particleSize;
+                                gridX = xParticle + j * particleSize;
                             }
 
-                            numConstant = yParticle + i * z_axis * particleSize;
+                            gridY = yParticle + i * sin60 * particleSize;
 
-                            Point3d pt = inletPlane.PointAt(testing, numConstant);
+                            Point3d pt = inletPlane.PointAt(gridX, gridY);
 
                             // Check if it is inside the drawn rectangular region.
                             if (newcurves[0].Contains(pt, inletPlane, error) == PointContainment.Inside || newcurves[0].Contains(pt, inletPlane, error) == PointContainment.Coincident)
                             {
                                 // Because of <=, the count can go one past the budget.
-                                if (particlesCount <= num)
+                                if (particlesCount <= maxParticleCount)
                                 {
                                     pt.Transform(change);
 
-                                    Point3d position = new Point3d(pt.X, pt.Y, pt.Z);
-                                    Vector3d velocity = new Vector3d(velocityVector.X, velocityVector.Y, velocityVector.Z);
-
                                     int type = 0;
                                     int family = 0; // do not create sub particle
-                                    float density = (float)(1.0 / particleMass);
-                                    bool rigid = true;
-                                    bool fluid = true;
+                                    float invMass = (float)(1.0 / particleMass);
+                                    bool isInlet = true;
+                                    bool showSphere = true;
 
-                                    FlexPart particle = new FlexPart(position, velocity, type, rigid, family, density, fluid);
+                                    FlexPart particle = new FlexPart(pt, velocityVector, type, isInlet, family, invMass, showSphere);
                                     inlet.AddInletParticle(particle);
 
                                     particlesCount++;
