@@ -122,7 +122,7 @@ namespace IxtaRo
             if (flex != null)
                 Dictionary.Set("Flex", ObjectToByteArray(flex));
             List<FlexPartProto> partProtoList = SimulationData.GetParticle
-                .ConvertAll(x => x.ConvertToFlexPartProto()).ToList();
+                .ConvertAll(x => x.ConvertToFlexPartProto());
             Dictionary.Set("ParticlesInfo", ObjectToByteArrayProto(partProtoList));
 
             var flexGeom = SimulationData.getGeom;
@@ -184,10 +184,8 @@ namespace IxtaRo
             if (visuals != null)
                 Dictionary.Set("Visuals", ObjectToByteArray(visuals));
             
-            List<RestoreClass> restoreList = new List<RestoreClass>();
-            List<RestoreRigidMesh> restoreRigidMeshList = new List<RestoreRigidMesh>();
-            restoreList = SimulationData.m_restorePoints;
-            restoreRigidMeshList = SimulationData.m_restoreRigidsMesh;
+            var restoreList = SimulationData.m_restorePoints;
+            var restoreRigidMeshList = SimulationData.m_restoreRigidsMesh;
             if (restoreList != null)
                 Dictionary.Set("Restore", ObjectToByteArrayProto(restoreList));
             if(restoreRigidMeshList != null)
@@ -258,8 +256,7 @@ namespace IxtaRo
 
             if (dictionary.ContainsKey("Flex"))
             {
-                var flex = new FlexClass();
-                flex = (FlexClass)ByteArrayToObjectRev2(dictionary.GetBytes("Flex"));
+                var flex = (FlexClass)ByteArrayToObjectRev2(dictionary.GetBytes("Flex"));
                 SimulationData.SetFlex(flex);
                 if (flex.getParticleSize() == 0)
                     flex.setParticleSize(30); //deal with the temporal wrong particle size...
@@ -369,8 +366,7 @@ namespace IxtaRo
 
             if (dictionary.ContainsKey("Restore"))
             {
-                List<RestoreClass> restoreList = new List<RestoreClass>();
-                restoreList = ByteArrayToObjectProto<List<RestoreClass>>(dictionary.GetBytes("Restore"));
+                var restoreList = ByteArrayToObjectProto<List<RestoreClass>>(dictionary.GetBytes("Restore"));
                 if (restoreList != null)
                 {
                     restoreList.ForEach(restore =>
@@ -387,8 +383,7 @@ namespace IxtaRo
             
             if (dictionary.ContainsKey("RestoreMesh"))
             {
-                List<RestoreRigidMesh> restoreMeshList = new List<RestoreRigidMesh>();
-                restoreMeshList = (List<RestoreRigidMesh>)ByteArrayToObjectRev2(dictionary.GetBytes("RestoreMesh"));
+                var restoreMeshList = (List<RestoreRigidMesh>)ByteArrayToObjectRev2(dictionary.GetBytes("RestoreMesh"));
                 if (restoreMeshList != null)
                 {
                     SimulationData.m_restoreRigidsMesh = restoreMeshList;
@@ -467,7 +462,7 @@ namespace IxtaRo
             {
                 if (dictionary.ContainsKey("ParticlesInfo"))
                 {
-                    var flexPartProtoInfo = ByteArrayToObjectProto<List<FlexPartProto>>(dictionary.GetBytes("ParticlesInfo")).ToList();
+                    var flexPartProtoInfo = ByteArrayToObjectProto<List<FlexPartProto>>(dictionary.GetBytes("ParticlesInfo"));
                     List<FlexPart> flexParticleConvert = flexPartProtoInfo
                         .ConvertAll(x => x.ConvertToFlexPart());
                     if (flexParticleConvert.Count > 0)
@@ -572,16 +567,9 @@ namespace IxtaRo
             {
                 return null;
             }
-            try
+            using (MemoryStream stream = new MemoryStream(data))
             {
-                using (MemoryStream stream = new MemoryStream(data))
-                {
-                    return Serializer.Deserialize<T>(stream);
-                }
-            }
-            catch
-            {
-                throw;
+                return Serializer.Deserialize<T>(stream);
             }
         }
 
@@ -621,8 +609,6 @@ namespace IxtaRo
             // get the partical and rigid body overlap in a given box
             if (particles.Count>0 || (rigidsFlex.Count>0)) 
             {
-                List<Point3d> nodes=new List<Point3d>();
-                List<Color> colours = new List<Color>();
                 DisplayBitmapDrawList bmDrawList = new DisplayBitmapDrawList();
                 
                 SimData.ViewBoxGeom viewGeom = SimulationData.GetViewBoxAdjust();
@@ -674,14 +660,14 @@ namespace IxtaRo
                 {
                     var particle = particles[i];
                     SimData.ParticleDrawData partInfo = new SimData.ParticleDrawData();
-                    var vrgMag = 0.0;
+                    var speed = 0.0;
                     if (newBox.Contains(particle.Position))
                     {
                         partInfo.position = particle.Position;
-                        vrgMag = Math.Sqrt(Math.Pow(particle.Velocity.X, 2)
+                        speed = Math.Sqrt(Math.Pow(particle.Velocity.X, 2)
                                            + Math.Pow(particle.Velocity.Y ,2 )
                                            + Math.Pow(particle.Velocity.Z ,2));
-                        partInfo.color = Color.FromArgb(SimulationData.velocityColorTurbo(vrgMag));
+                        partInfo.color = Color.FromArgb(SimulationData.velocityColorTurbo(speed));
                         partInfo.i = i;
                         allPartDraw.Add(partInfo);
                     }
@@ -689,8 +675,8 @@ namespace IxtaRo
 
                 //order the list again to make sure they are in the same sequence
                 var orderedPartDraw = allPartDraw.OrderBy(x => x.i).ToList();
-                nodes = orderedPartDraw.ConvertAll(x => x.position);
-                colours = orderedPartDraw.ConvertAll(x => x.color);
+                var nodes = orderedPartDraw.ConvertAll(x => x.position);
+                var colours = orderedPartDraw.ConvertAll(x => x.color);
 
                 bmDrawList.SetPoints(nodes,colours);    // SetPoints does not allow multi threads
                 var conduit = new SimData.PointCloudConduit();
@@ -777,9 +763,8 @@ namespace IxtaRo
         private void SelectObjectsEvent(object sender, RhinoObjectSelectionEventArgs e)
         {
             // in conduit drawing, add the selection feature to show the chosen geom info
-            var instance = IxtaRoPlugIn.Instance;
-            var geomList = instance.SimulationData.GetAllGeoms;
-            var geomConduit = instance.SimulationData.GetGeomInfoConduit;
+            var geomList = SimulationData.GetAllGeoms;
+            var geomConduit = SimulationData.GetGeomInfoConduit;
             var rhinoDoc = e.Document;
             if (e.Selected)
             {
@@ -801,8 +786,7 @@ namespace IxtaRo
 
         private void DeselectAllObjectsEvent(object sender, RhinoDeselectAllObjectsEventArgs e)
         {
-            var instance = IxtaRoPlugIn.Instance;
-            var geomConduit = instance.SimulationData.GetGeomInfoConduit;
+            var geomConduit = SimulationData.GetGeomInfoConduit;
             var rhinoDoc = e.Document;
             geomConduit.m_text = String.Empty;
             geomConduit.Enabled = false;
