@@ -12,7 +12,6 @@ using Rhino.Geometry;
 using Rhino.DocObjects;
 using Rhino.UI;
 using System.Windows.Forms;
-using static System.Net.Mime.MediaTypeNames;
 
 
 namespace IxtaRo
@@ -46,29 +45,26 @@ namespace IxtaRo
         {
             RhinoApp.WriteLine("Create a restore point for VeloxSim data", this.EnglishName);
 
-            var xx = IxtaRoPlugIn.Instance;
+            var plugin = IxtaRoPlugIn.Instance;
 
-            var restoreList = xx.SimulationData.m_restorePoints;
+            var restoreList = plugin.SimulationData.m_restorePoints;
 
             // A missing list is created and stored back so later restore points land in the same
             // list.
             if (restoreList == null)
             {
                 restoreList = new List<RestoreClass>();
-                xx.SimulationData.m_restorePoints = restoreList;
+                plugin.SimulationData.m_restorePoints = restoreList;
             }
 
 
             // Each particle is converted to its serializable form, so the restore point holds
             // values taken at this moment rather than the live particle objects.
-            List<FlexPartProto> flexList = xx.SimulationData.GetParticle.ToList().ConvertAll(x =>
-            {
-                return x.ConvertToFlexPartProto();
-            });
+            List<FlexPartProto> flexList = plugin.SimulationData.GetParticle.ConvertAll(x => x.ConvertToFlexPartProto());
 
-            double totalTicks = xx.SimulationData.GetTotalTick;
+            double totalTicks = plugin.SimulationData.GetTotalTick;
 
-            double timeStep = xx.SimulationData.getFlex.GetTimeStep();
+            double timeStep = plugin.SimulationData.getFlex.GetTimeStep();
 
             // Simulated time is tick count times step length, e.g. 600 ticks at a 0.01 step gives
             // 6.0.

@@ -48,7 +48,7 @@ namespace IxtaRo
                 // own value.
                 if (data.m_bulkDensity > -1)
                 {
-                    Forms.MainPanelTab.setBulkDensity(Convert.ToDouble(data.m_bulkDensity));
+                    Forms.MainPanelTab.setBulkDensity(data.m_bulkDensity);
                 }
 
 

@@ -9,7 +9,6 @@ namespace IxtaRo
     public class ResetAllCommand : Command
     {
         static ResetAllCommand _instance;
-        FlexClass flex;
         public ResetAllCommand()
         {
             _instance = this;
@@ -34,11 +33,9 @@ namespace IxtaRo
         {
             Rhino.RhinoApp.WriteLine("Reset All", EnglishName);
             var plugin = IxtaRoPlugIn.Instance;
-            flex = plugin.SimulationData.getFlex;
 
             plugin.SimulationData.clearParticles();
-            List<Point3d> point3d = new List<Point3d>();
-            point3d.Clear();
+            List<Point3d> noPoints = new List<Point3d>();
                 // Each inlet surface is deleted from the document with its particles. The inlet
                 // entries themselves stay in the list.
                 plugin.SimulationData.GetFlowInlets.ForEach(inlet =>
@@ -52,53 +49,47 @@ namespace IxtaRo
             // of the lists would keep drawing.
             plugin.SimulationData.m_inletArrowDraws.ForEach(draw =>
             {
-                var line = draw.m_line;
                 draw.Enabled = false;
-
             });
             plugin.SimulationData.m_beltArrowDraws.ForEach(draw =>
             {
-                var line = draw.m_line;
-                    draw.Enabled = false;
-
+                draw.Enabled = false;
             });
             plugin.SimulationData.m_rotationArrowDraws.ForEach(draw =>
             {
-                var line = draw.m_line;
                 draw.Enabled = false;
             });
             plugin.SimulationData.m_vibrationArrowDraws.ForEach(draw =>
             {
-                var line = draw.m_line;
                 draw.Enabled = false;
             });
 
-            var PointCloudConduit = plugin.SimulationData.getConduit;
-            var LegendConduit = plugin.SimulationData.getLegendConduit;
-            var TimeConduit = plugin.SimulationData.GetTimeConduit;
+            var pointCloudConduit = plugin.SimulationData.getConduit;
+            var legendConduit = plugin.SimulationData.getLegendConduit;
+            var timeConduit = plugin.SimulationData.GetTimeConduit;
             var rigids = FlexClass.FlexBuffers.rigids;
 
             rigids.Clear();
 
-            SimData.RigidConduit cdt = plugin.SimulationData.m_rigidConduit;
-            if (cdt != null)
+            SimData.RigidConduit rigidConduit = plugin.SimulationData.m_rigidConduit;
+            if (rigidConduit != null)
             {
-                cdt.Enabled = false;
+                rigidConduit.Enabled = false;
             }
 
-            if (PointCloudConduit.bmDrawList != null)
+            if (pointCloudConduit.bmDrawList != null)
             {
                 // An empty list is pushed so the point cloud draws nothing on the redraw that
                 // follows.
-                PointCloudConduit.bmDrawList.SetPoints(point3d);
+                pointCloudConduit.bmDrawList.SetPoints(noPoints);
             }
-            if (LegendConduit != null)
+            if (legendConduit != null)
             {
-                LegendConduit.Enabled = false;
+                legendConduit.Enabled = false;
             }
-            if (TimeConduit != null)
+            if (timeConduit != null)
             {
-                TimeConduit.Enabled = false;
+                timeConduit.Enabled = false;
             }
 
             doc.Views.Redraw();

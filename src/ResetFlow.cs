@@ -48,22 +48,21 @@ namespace IxtaRo
 			// Set point cloud to zero
 			List<Point3d> ptList = new List<Point3d>();
             // An empty point list makes the point cloud conduit draw nothing.
-            ptList.Clear();
-			SimData.PointCloudConduit pt_conduit = plugin.SimulationData.getConduit;
+			SimData.PointCloudConduit pointCloudConduit = plugin.SimulationData.getConduit;
 			// The conduit may have no draw list yet if nothing was simulated.
-			if (pt_conduit.bmDrawList != null)
+			if (pointCloudConduit.bmDrawList != null)
             {
-				pt_conduit.bmDrawList.SetPoints(ptList);
+				pointCloudConduit.bmDrawList.SetPoints(ptList);
 			}
 
 			// reset time
 			plugin.SimulationData.resetTotalTick();
 
 			// clear timestep enabled
-			SimData.TimeConduit tmpTC = plugin.SimulationData.GetTimeConduit;
-			if (tmpTC != null)
+			SimData.TimeConduit timeConduit = plugin.SimulationData.GetTimeConduit;
+			if (timeConduit != null)
             {
-				tmpTC.Enabled = false;
+				timeConduit.Enabled = false;
             }
 
 			// set rigids to zero
@@ -72,10 +71,10 @@ namespace IxtaRo
 			flex.SetRigidsToZero();
 
 			// turn spheres visual off
-			SimData.RigidConduit tmpRC = plugin.SimulationData.m_rigidConduit;
-			if (tmpRC != null)
+			SimData.RigidConduit rigidConduit = plugin.SimulationData.m_rigidConduit;
+			if (rigidConduit != null)
 			{
-				tmpRC.Enabled = false;
+				rigidConduit.Enabled = false;
 			}
 
 			// clear rigids and redraw viewport

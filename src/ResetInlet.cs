@@ -50,7 +50,6 @@ namespace IxtaRo
 
 			List<SimData.DrawArrowHeadsConduitCommon> inletArrows = plugin.SimulationData.m_inletArrowDraws;
 			inletArrows.ForEach(draw => {
-				Line line = draw.m_line;
 				draw.Enabled = false;
 			});
 

@@ -102,7 +102,7 @@ namespace IxtaRo
 				return Result.Cancel;
 			}
 
-			speed = (double)getnumber.Number();
+			speed = getnumber.Number();
 			// Unitizing first makes the field magnitude equal the typed speed; e.g. a drag of
 			// (0,3,4) at speed 16 gives (0,9.6,12.8).
 			fieldVector.Unitize();

@@ -38,11 +38,10 @@ namespace IxtaRo
             var plugin = IxtaRoPlugIn.Instance;
 
             if (plugin.pluginLease.CloudZooLeaseIsValid == false) { return Result.Failure; }
-            int meshIndex;
-            meshIndex = 0;
+            int meshIndex = 0;
             var sd = plugin.SimulationData;
             var geomsDefault = sd.getGeom;
-            var transform = sd.GetTransGeom;
+            var belts = sd.GetTransGeom;
             var originalRigids = sd.GetOrigRigids;
             
             GetObject go = new GetObject();
@@ -61,65 +60,64 @@ namespace IxtaRo
             if (null != objRef)
                 objRef.Select(false);
 
-            var rhObj = objRef as RhinoObject;
-            var obj = doc.Objects.FindId(rhObj.Id);
+            var obj = doc.Objects.FindId(objRef.Id);
 
             // Matches geometry whose parent list contains the picked object's id. A body can have
             // several such entries.
             List<Geoms> finalGeom = (from Geoms g in geomsDefault
-                                     where g.m_parent.Select(x => x.m_guid).Contains((obj.Id))
+                                     where g.m_parent.Select(x => x.m_guid).Contains(obj.Id)
                                      select g).ToList();
-            foreach (Geoms forms in geomsDefault)
+            foreach (Geoms entry in geomsDefault)
             {
-                var meshTemp = forms.GetMeshes;
-                foreach (Mesh m in meshTemp)
+                var entryMeshes = entry.GetMeshes;
+                foreach (Mesh m in entryMeshes)
                 {
                     // Finds the next free mesh index, one past the highest "meshIndex" user
                     // string. A missing string converts to 0.
-                    int padIn = Convert.ToInt32(m.GetUserString("meshIndex"));
-                    if (padIn >= meshIndex)
+                    int index = Convert.ToInt32(m.GetUserString("meshIndex"));
+                    if (index >= meshIndex)
                     {
-                        meshIndex = padIn + 1;
+                        meshIndex = index + 1;
                     }
                 }
             }
             var guid = obj.Id;
-            List<Geoms> sameGeom = (from Geoms g in transform
+            List<Geoms> sameGeom = (from Geoms g in belts
                                     where g.m_guid == guid
                                     select g).ToList();
 
             if (sameGeom.Count>0)
             {
-                var localIn = sameGeom.FirstOrDefault().m_rowIndex;
-                var selD = geomsDefault.Where(s => s.m_rowIndex == localIn);
-                if (selD != null)
+                var rowIndex = sameGeom.FirstOrDefault().m_rowIndex;
+                var sameRow = geomsDefault.Where(s => s.m_rowIndex == rowIndex);
+                if (sameRow != null)
                 {
-                    var geomIndex = geomsDefault.IndexOf(selD.FirstOrDefault());
-                    var originIndex = originalRigids.Where(s => s.m_guid == guid).Select(x => x.m_originalRigidColour);
-                    if (originIndex.Count()>0)
+                    var geomIndex = geomsDefault.IndexOf(sameRow.FirstOrDefault());
+                    var rigidColours = originalRigids.Where(s => s.m_guid == guid).Select(x => x.m_originalRigidColour);
+                    if (rigidColours.Count()>0)
                     {
                         // The colour is the one of the rigid whose id matches the picked object.
-                        geomsDefault[geomIndex].m_originalRigidColour = originIndex.First();
+                        geomsDefault[geomIndex].m_originalRigidColour = rigidColours.First();
 
                     }
 
                 }
             }
             // The earlier belt is dropped only once a new one is picked and its entries were read.
-            transform.Clear();
+            belts.Clear();
             // The list has just been cleared, so this loop does not touch any element.
-            transform.ForEach(delegate (Geoms geom) {geom.m_trans_bool = false; });
-            var transformIndex = 0;
+            belts.ForEach(delegate (Geoms geom) {geom.m_trans_bool = false; });
+            var beltIndex = 0;
             
             foreach (Geoms geoms in finalGeom)
             {
-                // IndexOf returns -1 when the entry is not in transform yet; it is then added.
-                transformIndex = transform.IndexOf(geoms);
+                // IndexOf returns -1 when the entry is not in belts yet; it is then added.
+                beltIndex = belts.IndexOf(geoms);
                 geoms.ClearAll();
-                if (transformIndex < 0)
-                    transform.Add(geoms);
+                if (beltIndex < 0)
+                    belts.Add(geoms);
                 else
-                    transform[transformIndex] = geoms;
+                    belts[beltIndex] = geoms;
             }
 
             return Result.Success;

@@ -6,8 +6,6 @@ using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.UI;
-using ThreadingTasks = System.Threading.Tasks;
-using System.Drawing.Drawing2D;
 
 namespace IxtaRo
 {

@@ -55,10 +55,9 @@ namespace IxtaRo
             if (null != objRef)
                 objRef.Select(false);
 
-            var rhObj = objRef as RhinoObject;
-            var geom = rhObj.Geometry;
+            var geom = objRef.Geometry;
 
-            var getType = rhObj.ObjectType;
+            var objectType = objRef.ObjectType;
 
             Rhino.Geometry.Vector3d dirVec = new Rhino.Geometry.Vector3d();
             double beltSpeed = plugin.SimulationData.m_dischargeBeltSpeed * 1000;
@@ -67,7 +66,7 @@ namespace IxtaRo
             // depth.
             var deltaDischarge = beltSpeed * beltAsTime;
 
-            if (getType == ObjectType.Brep)
+            if (objectType == ObjectType.Brep)
             {
                 // Only the first face of a polysurface is used. Its normal at parameter (0,0) sets
                 // the box direction for the whole outlet.
@@ -84,7 +83,7 @@ namespace IxtaRo
                 all.Union(dupe.GetBoundingBox(false));
                 plugin.SimulationData.SetMassFlowBox(all);
             }
-            else if (getType == ObjectType.Surface)
+            else if (objectType == ObjectType.Surface)
             {
                 Surface surface = geom as Surface;
                 dirVec = surface.NormalAt(0, 0);

@@ -41,20 +41,20 @@ namespace IxtaRo
 			// Cancellation is requested on the token; a running task stops only when it observes
 			// that token.
 			plugin.SimulationData.GetTokenSource.Cancel();
-			Task<int> A_Task = plugin.SimulationData.GetTask;
+			Task<int> task = plugin.SimulationData.GetTask;
 			// A task is disposed only once it is already in the canceled state.
-			if (A_Task.IsCanceled)
+			if (task.IsCanceled)
 			{
-				A_Task.Dispose();
+				task.Dispose();
 			}
 			// The current particle list is written back unchanged, keeping its last state.
-			List < FlexPart > cd = plugin.SimulationData.GetParticle;
-			plugin.SimulationData.SetParticles(cd);
+			List<FlexPart> particles = plugin.SimulationData.GetParticle;
+			plugin.SimulationData.SetParticles(particles);
 
 			// enables the ability to interact with the simulation again
-			System.Windows.Forms.Form form_active = System.Windows.Forms.Form.ActiveForm;
+			System.Windows.Forms.Form activeForm = System.Windows.Forms.Form.ActiveForm;
 			// Panel buttons are re-enabled only while a form is active.
-			if (form_active != null)
+			if (activeForm != null)
             {
 				Forms.MainPanelTab.ToggleInletButton(true);
 				Forms.MainPanelTab.ToggleCollisionGeometryButton(true);

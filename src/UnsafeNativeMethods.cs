@@ -6,8 +6,6 @@ using Rhino.Commands;
 using Rhino.Geometry;
 using Rhino.Input.Custom;
 using Rhino.Input;
-using System.Reflection.Emit;
-using ProtoBuf;
 
 namespace IxtaRo
 {

@@ -24,7 +24,7 @@ namespace IxtaRo
 
         }
 
-        ///<summary>The only instance of the MyCommand command.</summary>
+        ///<summary>The only instance of the VeloxExport command.</summary>
         public static VeloxExport Instance
         {
 
@@ -48,7 +48,7 @@ namespace IxtaRo
             PointCloud particleCloud = new PointCloud();
 
             // Setting up the bounding box first
-            BrepVertexList brepBbox = ((Brep)(thisPlugin.SimulationData.GetViewBoxAdjust().geom)).Vertices;
+            BrepVertexList brepBbox = ((Brep)thisPlugin.SimulationData.GetViewBoxAdjust().geom).Vertices;
 
             // The plane is taken from the first three vertices of the view box, so their order
             // sets the box axes.
@@ -76,7 +76,7 @@ namespace IxtaRo
                     double speed = Math.Sqrt(Math.Pow(velocity.X, 2) + Math.Pow(velocity.Y, 2) + Math.Pow(velocity.Z, 2));
 
                     // The turbo colour map returns an ARGB integer, which is unpacked here.
-                    Color color = Color.FromArgb((thisPlugin.SimulationData.velocityColorTurbo(speed)));
+                    Color color = Color.FromArgb(thisPlugin.SimulationData.velocityColorTurbo(speed));
 
                     particleCloud.Add(position, color);
                 }
@@ -94,7 +94,6 @@ namespace IxtaRo
                 {
                     doc.Objects.Add(rigid.GetMovedMesh);
                 }
-                return;
             });
             doc.Views.Redraw();
 

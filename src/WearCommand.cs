@@ -36,11 +36,11 @@ namespace IxtaRo
 			RhinoApp.WriteLine("Select the wear geometries", EnglishName);
 			IxtaRoPlugIn plugin = IxtaRoPlugIn.Instance;
 			FlexGeom flexGeom = plugin.SimulationData.getGeom;
-			List<Mesh> meshList_ = plugin.SimulationData.GetMesh; ;
+			List<Mesh> meshList = plugin.SimulationData.GetMesh;
 
 			// Wear surfaces must be a subset of collision geometry, so none can be marked before
 			// collision meshes exist.
-			if (meshList_.Count == 0)
+			if (meshList.Count == 0)
 			{
 				Dialogs.ShowMessage("Please select collision geometries first.", "Setup error");
 				return Result.Cancel;
@@ -56,28 +56,28 @@ namespace IxtaRo
 				| ObjectType.PolysrfFilter;
 
 			// object selection menu
-			GetObject geom_ = new GetObject();
-			geom_.SetCommandPrompt("Select a surface or polysurface as belt wear tracking");
-			geom_.GeometryFilter = geomFilter;
-			geom_.GroupSelect = true;
-			geom_.SubObjectSelect = false;
-			geom_.EnableClearObjectsOnEntry(false);
-			geom_.EnableUnselectObjectsOnExit(false);
-			geom_.DeselectAllBeforePostSelect = false;
-			GetResult geomRes_ = geom_.GetMultiple(1, 300000);
+			GetObject go = new GetObject();
+			go.SetCommandPrompt("Select a surface or polysurface as belt wear tracking");
+			go.GeometryFilter = geomFilter;
+			go.GroupSelect = true;
+			go.SubObjectSelect = false;
+			go.EnableClearObjectsOnEntry(false);
+			go.EnableUnselectObjectsOnExit(false);
+			go.DeselectAllBeforePostSelect = false;
+			go.GetMultiple(1, 300000);
 
-			if (geom_.CommandResult() != Result.Success)
+			if (go.CommandResult() != Result.Success)
 			{
-				return geom_.CommandResult();
+				return go.CommandResult();
 			}
 
 			// Earlier wear geometry is cleared before checking, so a rejected pick leaves none
 			// set.
 			plugin.SimulationData.ClearWearGeom();
-			List<string> ObjIds = plugin.SimulationData.GetGeomId;
-			for (int i = 0; i < geom_.ObjectCount; i++)
+			List<string> objIds = plugin.SimulationData.GetGeomId;
+			for (int i = 0; i < go.ObjectCount; i++)
 			{
-				RhinoObject rObj = geom_.Object(i).Object();
+				RhinoObject rObj = go.Object(i).Object();
 				if (rObj != null)
 				{
 					rObj.Select(false);
@@ -88,7 +88,7 @@ namespace IxtaRo
 				saveGeomId.Add(Convert.ToString(objectId));
 
 				// Any picked object outside the collision geometry cancels the whole command.
-				if (!ObjIds.Contains(objectId.ToString()))
+				if (!objIds.Contains(objectId.ToString()))
                 {
 					Dialogs.ShowMessage("Please include the wear geometries in the collision geometry.", "Setup error");
 					return Result.Cancel;
@@ -97,16 +97,16 @@ namespace IxtaRo
                 {
 					saveGeomId.Add(Convert.ToString(objectId));
 					// One object may have been meshed into several meshes, all tagged with its id.
-					List<Mesh> tmpList = meshList_.FindAll(m => m.GetUserString("Id") == Convert.ToString(objectId));
+					List<Mesh> objectMeshes = meshList.FindAll(m => m.GetUserString("Id") == Convert.ToString(objectId));
 
-					for (int i_mesh_ = 0; i_mesh_ < tmpList.Count; i_mesh_++)
+					for (int j = 0; j < objectMeshes.Count; j++)
 					{
-						Mesh mesh_ = tmpList[i_mesh_];
-						mesh_.SetUserString("wear", Convert.ToString(true));
-						int ChildMeshIndex = Convert.ToInt32(mesh_.GetUserString("meshIndex"));
+						Mesh mesh = objectMeshes[j];
+						mesh.SetUserString("wear", Convert.ToString(true));
+						int childMeshIndex = Convert.ToInt32(mesh.GetUserString("meshIndex"));
 						// The tagged mesh is written back at the slot whose meshIndex matches.
-						int index = meshList_.FindIndex(m => m.GetUserString("meshIndex") == Convert.ToString(ChildMeshIndex));
-						meshList_[index] = mesh_;
+						int index = meshList.FindIndex(m => m.GetUserString("meshIndex") == Convert.ToString(childMeshIndex));
+						meshList[index] = mesh;
 					}
 				}
 			}
