@@ -308,25 +308,25 @@ namespace IxtaRo
             /// </summary>
             [StructLayout(LayoutKind.Sequential, Size = 3 * 4)]
             [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct cw
+            public struct Float3
             {
                 public float FixedElementField;
             }
 
 
-            public cw halfExtents;
+            public Float3 halfExtents;
         };
         public struct NvFlexConvexMeshGeometry
         {
             [StructLayout(LayoutKind.Sequential, Size = 3 * 4)]
             [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct cx
+            public struct Float3
             {
                 public float FixedElementField;
             }
 
 
-            public cx scale;
+            public Float3 scale;
             public Int32 mesh;
         };
         /// <summary>
@@ -337,13 +337,13 @@ namespace IxtaRo
         {
             [StructLayout(LayoutKind.Sequential, Size = 3 * 4)]
             [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct cy
+            public struct Float3
             {
                 public float FixedElementField;
             }
 
 
-            public cy scale;
+            public Float3 scale;
             public Int32 mesh;
         };
         public struct NvFlexSDFGeometry
@@ -385,7 +385,7 @@ namespace IxtaRo
         {
             [StructLayout(LayoutKind.Sequential, Size = 3 * 4)]
             [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct ct
+            public struct Float3
             {
                 public float FixedElementField;
             }
@@ -396,22 +396,14 @@ namespace IxtaRo
             /// </summary>
             [StructLayout(LayoutKind.Sequential, Size = 32 * 4)]
             [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct cv
-            {
-                public float FixedElementField;
-            }
-
-
-            [StructLayout(LayoutKind.Sequential, Size = 3 * 4)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct cu
+            public struct PlaneBlock
             {
                 public float FixedElementField;
             }
 
 
             public Int32 numIterations;
-            public ct gravity;
+            public Float3 gravity;
             public float radius;
             public float solidRestDistance;
             public float fluidRestDistance;
@@ -426,7 +418,7 @@ namespace IxtaRo
             public float shockPropagation;
             public float dissipation;
             public float damping;
-            public cu wind;
+            public Float3 wind;
             public float drag;
             public float lift;
             public float cohesion;
@@ -451,7 +443,7 @@ namespace IxtaRo
             /// <summary>
             /// The plane block is 32 floats; numPlanes says how many of them are in use.
             /// </summary>
-            public cv planes;
+            public PlaneBlock planes;
             public Int32 numPlanes;
             public Int32 relaxationMode;
             public float relaxationFactor;
