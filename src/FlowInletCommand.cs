@@ -323,8 +323,8 @@ namespace IxtaRo
             double spacing = particleSize * 1.2;
             double velocity = beltSpeed;
 
-            double starts = 1;
-            double ends = 0;
+            double gridX = 1;
+            double gridY = 0;
 
             // tan(30°) gives the half-row offset (about 0.289 * particleSize) applied to odd
             // columns so that they nest against even ones.
@@ -359,16 +359,16 @@ namespace IxtaRo
                     // sin(60°)·size, this makes a hexagonal packing.
                     if (i % 2 == 0)
                     {
-                        starts = xx + (0.5 * particleSize) + (j * particleSize);
+                        gridX = xx + (0.5 * particleSize) + (j * particleSize);
                     }
                     else
                     {
-                        starts = xx + (1.0 * j * particleSize);
+                        gridX = xx + (1.0 * j * particleSize);
                     }
 
-                    ends = zz + (1.0 * i * (Math.Sin(Math.PI / 3.0) * particleSize));
+                    gridY = zz + (1.0 * i * (Math.Sin(Math.PI / 3.0) * particleSize));
 
-                    Point3d pt = inletPlane.PointAt(starts, ends);
+                    Point3d pt = inletPlane.PointAt(gridX, gridY);
 
                     // Coincident is accepted with tolerance "spacing" so that particles touching
                     // the edge are kept.
@@ -447,16 +447,16 @@ namespace IxtaRo
 
                         if (i % 2 == 0)
                         {
-                            starts = xx + (0.5 * particleSize) + (j * particleSize);
+                            gridX = xx + (0.5 * particleSize) + (j * particleSize);
                         }
                         else
                         {
-                            starts = xx + (1.0 * j * particleSize);
+                            gridX = xx + (1.0 * j * particleSize);
                         }
 
-                        ends = zz + (1.0 * i * (Math.Sin(Math.PI / 3.0) * particleSize));
+                        gridY = zz + (1.0 * i * (Math.Sin(Math.PI / 3.0) * particleSize));
 
-                        Point3d pt = inletPlane.PointAt(starts, ends);
+                        Point3d pt = inletPlane.PointAt(gridX, gridY);
 
                         if (((cu[0].Contains(pt, inletPlane, spacing)) == PointContainment.Inside) ||
                              (cu[0].Contains(pt, inletPlane, spacing) == PointContainment.Coincident))

@@ -82,7 +82,7 @@ namespace IxtaRo.Tests
         }
 
         /// <summary>
-        /// Runs a command that must end: before the height search was mended, some hung.
+        /// Runs a command that must end: a height search that never meets the flow would hang.
         /// </summary>
         private Result RunToEnd(string command, params string[] answers)
         {
